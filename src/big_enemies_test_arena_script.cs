@@ -4,6 +4,7 @@ using Butcher;
 using Butcher.Core;
 using UnityShared.Common;
 using Butcher.Game.Level.ScriptEnvironment;
+using Butcher.Game.Level;
 using Butcher.Game.Actors;
 using Butcher.Game.Objects;
 

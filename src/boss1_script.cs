@@ -42,7 +42,7 @@ public class boss1_script
 		this.callbacks = callbacks;
 
 		// Speedrun entry gives the full arsenal up front.
-		if (Level.ScriptEnvironment.IsSpeedrunning)
+		if (ScriptEnvironment.IsSpeedrunning)
 		{
 			level.player.GiveWeapon(WeaponName.ColdGun);
 			level.player.GiveWeapon(WeaponName.ChainGun);
@@ -416,7 +416,7 @@ public class boss1_script
 
 			GameManager.Instance.RunOutro();
 		}
-		else if (Level.ScriptEnvironment.IsSpeedrunning)
+		else if (ScriptEnvironment.IsSpeedrunning)
 		{
 			level.NextLevel("gate1");
 		}

@@ -9,7 +9,6 @@ using Butcher.Game.AI;
 using Butcher.Game.Level;
 using Butcher.Game.Level.ScriptEnvironment;
 using Assets.Scripts.Utility;
-using Common = UnityShared.Common;
 using Extensions = System.Linq.Enumerable;
 
 public class h1m1_script {
@@ -80,7 +79,7 @@ public class h1m1_script {
         level.Music.Play("levels/hideouts/ironworks_facility");
 
         // C0
-        level.SpawnAllNow (level.spawners.FindAll (Common.Utils.Regex (@"^vulture", "i")));
+        level.SpawnAllNow (level.spawners.FindAll (UnityShared.Common.Utils.Regex (@"^vulture", "i")));
         // Store door
         c0_switch1 = level.objects.Find<Switch>("c0_door_switch1");
         c0_door = level.objects.Find<Door>("c0_door");
@@ -129,8 +128,8 @@ public class h1m1_script {
         c2_elevator_switch1.ConnectTo(c2_elevator);
         c2_block_trigger.ConnectTo(CircuitFlow.NOT(c2_block_door));
         // Store spawners
-        c2_w1_guards_spawners = level.spawners.FindAll(Common.Utils.Regex(@"^c2_w1_guard", "i"));
-        c2_w2_guards_spawners = level.spawners.FindAll(Common.Utils.Regex(@"^c2_w2_guard", "i"));
+        c2_w1_guards_spawners = level.spawners.FindAll(UnityShared.Common.Utils.Regex(@"^c2_w1_guard", "i"));
+        c2_w2_guards_spawners = level.spawners.FindAll(UnityShared.Common.Utils.Regex(@"^c2_w2_guard", "i"));
         c2_w1_rewards = level.spawners.FindAll("c2_w1_reward");
         
         // React to trigger
@@ -147,7 +146,7 @@ public class h1m1_script {
         });
         
         // Generic guard
-        level.SpawnAllNow(level.spawners.FindAll(Common.Utils.Regex(@"^guard", "i")));
+        level.SpawnAllNow(level.spawners.FindAll(UnityShared.Common.Utils.Regex(@"^guard", "i")));
         
         // Store door
         secret_trigger = level.objects.Find<Trigger>("secret_trigger");

@@ -9,7 +9,6 @@ using Butcher.Game.AI;
 using Butcher.Game.Level;
 using Butcher.Game.Level.ScriptEnvironment;
 using Assets.Scripts.Utility;
-using Common = UnityShared.Common;
 using Extensions = System.Linq.Enumerable;
 
 public class h1m2_script {
@@ -99,8 +98,8 @@ public class h1m2_script {
         }
         
         // Generic guards and ninjas are spawned at load, separately from the scripted waves below.
-        level.SpawnAllNow (level.spawners.FindAll (Common.Utils.Regex (@"^guard", "i")));
-        level.SpawnAllNow (level.spawners.FindAll (Common.Utils.Regex (@"^ninja", "i")));
+        level.SpawnAllNow (level.spawners.FindAll (UnityShared.Common.Utils.Regex (@"^guard", "i")));
+        level.SpawnAllNow (level.spawners.FindAll (UnityShared.Common.Utils.Regex (@"^ninja", "i")));
         
         // C0
         // Store elevator
@@ -152,7 +151,7 @@ public class h1m2_script {
         c1_w1_trigger = level.objects.Find<Trigger>("c1_w1_trigger");
         // Matches spawner names with a digit, an underscore, any text, then _c1_w1,
         // case-insensitive.
-        c1_w1_surprise_guards = level.spawners.FindAll(Common.Utils.Regex(@"[0-9]_.+_c1_w1", "i"));
+        c1_w1_surprise_guards = level.spawners.FindAll(UnityShared.Common.Utils.Regex(@"[0-9]_.+_c1_w1", "i"));
         c6_door = level.objects.Find<Door>("c6_door");
         
         // C1
@@ -174,7 +173,7 @@ public class h1m2_script {
         });
         
         // C2
-        level.SpawnAllNow (level.spawners.FindAll (Common.Utils.Regex (@"^worker", "i")));
+        level.SpawnAllNow (level.spawners.FindAll (UnityShared.Common.Utils.Regex (@"^worker", "i")));
         worker1 = level.objects.Find<WorkerController>("worker1");
         // The worker loop runs for the whole level and drives both smelter switches itself.
         worker1.StartWorkSchedule(worker_schedule());
@@ -217,7 +216,7 @@ public class h1m2_script {
         c2_ninjas = level.spawners.FindAll("c2_ninja");
         // Shuffled once at load, so the ninja spawn order is random per play but the same if the
         // wave runs again.
-        Common.Utils.Shuffle(c2_ninjas);
+        UnityShared.Common.Utils.Shuffle(c2_ninjas);
         
         Events.OnEvent(c2_ninja_trigger, "change_state", (owner, data) => {
             level.RunWave("c2_ninja", c2_ninja());
@@ -281,7 +280,7 @@ public class h1m2_script {
         //Wave 1
         level.StartWaveCounter();
         // Each wave is reshuffled, so spawn order differs between waves and between attempts.
-        Common.Utils.Shuffle(arena_guards_w1);
+        UnityShared.Common.Utils.Shuffle(arena_guards_w1);
         yield return level.SpawnAllTimed(arena_guards_w1, 1.5f);
         yield return level.WaitForWaveKills(1f);
         
@@ -289,7 +288,7 @@ public class h1m2_script {
 
         //Wave 2
         level.StartWaveCounter();
-        Common.Utils.Shuffle(arena_guards_w2);
+        UnityShared.Common.Utils.Shuffle(arena_guards_w2);
         yield return level.SpawnAllTimed(arena_guards_w2, 1.5f);
         yield return level.WaitForWaveKills(1f);
 
@@ -300,8 +299,8 @@ public class h1m2_script {
         
         //Final wave
         level.StartWaveCounter();
-        Common.Utils.Shuffle(arena_guards_w1);
-        Common.Utils.Shuffle(arena_guards_w2);
+        UnityShared.Common.Utils.Shuffle(arena_guards_w1);
+        UnityShared.Common.Utils.Shuffle(arena_guards_w2);
         // The final wave reuses both spawner sets one after the other, spawning the wave 1 and
         // wave 2 guards again.
         yield return level.SpawnAllTimed(arena_guards_w1, 1.5f);

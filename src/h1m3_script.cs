@@ -25,7 +25,7 @@ public class h1m3_script {
         this.callbacks = callbacks;
         level.Music.Play("levels/hideouts/ironworks_facility");
 
-        if (Butcher.Game.Level.ScriptEnvironment.IsSpeedrunning) {
+        if (Butcher.Game.Level.ScriptEnvironment.ScriptEnvironment.IsSpeedrunning) {
             level.player.GiveWeapon(Butcher.Game.WeaponName.M48);
             level.player.GiveWeapon(Butcher.Game.WeaponName.Cane);
             level.player.GiveWeapon(Butcher.Game.WeaponName.Punch);

@@ -328,7 +328,7 @@ public class h2m2_script
 
 			if ((new_pos) < (turn_position3_x + 0.01f))
 			{
-				new_pos = turn_position3_x;
+				sawspider_pos.x = turn_position3_x;
 				sawFunc = saw4;
 
 			}

@@ -97,7 +97,7 @@ public class h2m4_script
 
         // On the hardest story difficulty each corridor press crushes four times as hard, e.g. 10
         // becomes 40.
-        if(SaveGame.saveData.storyDifficulty == StoryDifficulty.IamDeath)
+        if(SaveGame.saveData.storyDifficulty == Difficulty.IMPOSSIBLE)
         {
             for (int i = 0; i < corridor_press.Length; ++i)
                 corridor_press[i].CrushingAmount *= 4;

@@ -66,7 +66,7 @@ public class h3m4_script
         level.Music.Play("levels/hideouts/jungle-action");
 
         // Speedrun weapons
-        if (Level.ScriptEnvironment.IsSpeedrunning)
+        if (ScriptEnvironment.IsSpeedrunning)
         {
             level.player.GiveWeapon(WeaponName.Pistol);
             level.player.GiveWeapon(WeaponName.Shotgun);

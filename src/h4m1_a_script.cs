@@ -45,7 +45,7 @@ public class h4m1_a_script
     Trigger secret_trigger2;
     Trigger secret_trigger3;
 
-    public static void Run(LevelAPI level, ScriptCallbacks callbacks) => new h4m1_script(level, callbacks);
+    public static void Run(LevelAPI level, ScriptCallbacks callbacks) => new h4m1_a_script(level, callbacks);
 
     public h4m1_a_script(LevelAPI level, ScriptCallbacks callbacks)
     {

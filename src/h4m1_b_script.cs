@@ -42,7 +42,7 @@ public class h4m1_b_script
     /// </summary>
     public static void Run(LevelAPI level, ScriptCallbacks callbacks)
     {
-        new h4m1_script(level, callbacks);
+        new h4m1_b_script(level, callbacks);
     }
 
     /// <summary>

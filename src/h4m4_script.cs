@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Common;
+using Butcher.Game;
 using Butcher;
 using Butcher.CameraUtils;
 using Butcher.Common;

@@ -3,6 +3,7 @@ using UnityEngine;
 using Butcher;
 using Butcher.Core;
 using Butcher.Game.Level.ScriptEnvironment;
+using Butcher.Game.Level;
 using Butcher.Game.Actors;
 using Butcher.Game.Objects;
 

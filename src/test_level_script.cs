@@ -5,6 +5,7 @@ using Butcher.Core;
 using UnityShared.Common;
 using Butcher.Game.AI;
 using Butcher.Game.Level.ScriptEnvironment;
+using Butcher.Game.Level;
 using Butcher.Game.Actors;
 using Butcher.Game.Objects;
 

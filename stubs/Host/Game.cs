@@ -1,0 +1,178 @@
+// Stand-in for the game program: the part that loads a level, runs its script through
+// reflection as the game does, lets game time pass and has the player act. The example
+// and the tests drive the scripts through it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Butcher.Core;
+using Butcher.Game;
+using Butcher.Game.Level;
+using Butcher.Game.Level.ScriptEnvironment;
+using Butcher.Game.Actors;
+using Butcher.Game.Objects;
+using Butcher.Game.PickUps;
+using UnityEngine;
+
+namespace Host
+{
+	public static class Game
+	{
+		public const int FramesPerSecond = 60;
+
+		/// <summary>Frames since the program started.</summary>
+		public static int Frame { get; private set; }
+
+		/// <summary>The level shown now, or the one being laid out before `run`.</summary>
+		public static LevelAPI Level { get; private set; }
+
+		static (string name, IGamePackage package, bool restarted)? request;
+
+		/// <summary>The assembly that holds the scripts of src/.</summary>
+		public static Assembly Scripts => scripts ??= Assembly.Load("Scripts");
+		static Assembly scripts;
+
+		public static Type FindScript(string name) => Scripts.GetType(name);
+
+		/// <summary>Starts over as a newly started game: no level, a new save, an empty log.</summary>
+		public static void NewSession()
+		{
+			Level = null;
+			request = null;
+			ScriptEnvironment.IsSpeedrunning = false;
+			SaveGame.Reset();
+			SteamworksWrapper.Steam.IsInitialized = false;
+			SteamworksWrapper.Steam.UserStats.Achievements.Clear();
+			UnityEngine.Debug.Lines.Clear();
+		}
+
+		/// <summary>Puts an object in the level that the next `Load` runs.</summary>
+		public static Component Add(Type type, string name, float x = 0, float y = 0)
+		{
+			if (Level == null || Level.started) Level = new LevelAPI();
+			var go = new GameObject(name);
+			go.transform.position = new Vector3(x, y);
+			Level.Register(go, type != typeof(Spawner) && type != typeof(Light2D));
+			return AddComponent(go, type);
+		}
+
+		/// <summary>Loads the level and calls its script's Run(level, callbacks).</summary>
+		public static LevelAPI Load(string name, bool speedrun = false, IGamePackage package = null) => Load(name, package ?? GamePackage.baseGame, speedrun, false);
+
+		static LevelAPI Load(string name, IGamePackage package, bool speedrun, bool restarted)
+		{
+			var type = FindScript(name + "_script") ?? throw new ArgumentException("no script for level " + name);
+			if (Level == null || Level.started) Level = new LevelAPI();
+			Events.Clear();
+			ScriptEnvironment.IsSpeedrunning = speedrun;
+			Level.Start(name, package, restarted);
+			Debug.Log("level " + name + " loaded" + (speedrun ? " (speedrun)" : ""));
+			try {
+				type.GetMethod("Run").Invoke(null, new object[] { Level, Level.callbacks });
+			} catch (TargetInvocationException e) {
+				Debug.Log("error in " + name + "_script.Run: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message);
+			}
+			return Level;
+		}
+
+		// A level that asks for another (NextLevel, a restart) gets it once its current step ends.
+		internal static void Request(string name, IGamePackage package, bool restarted) => request = (name, package, restarted);
+
+		internal static void LoadRequested()
+		{
+			while (request is var (name, package, restarted)) {
+				request = null;
+				Load(name, package, ScriptEnvironment.IsSpeedrunning, restarted);
+			}
+		}
+
+		/// <summary>One frame of game time.</summary>
+		public static void Step()
+		{
+			Frame++;
+			Level?.RunFrame();
+			LoadRequested();
+		}
+
+		public static void Wait(float seconds)
+		{
+			int frames = (int)Math.Round(seconds * FramesPerSecond);
+			for (int i = 0; i < frames; i++) Step();
+		}
+
+		/// <summary>The player uses the object of that name.</summary>
+		public static void Use(string name)
+		{
+			foreach (var go in Level.All.ToArray()) {
+				if (go == null || go.name != name) continue;
+				foreach (var c in go.components.ToArray()) {
+					switch (c) {
+						case Butcher.Game.Objects.Switch s: s.Use(); break;
+						case Butcher.Game.Objects.Trigger t: t.Enter(); break;
+						case Teleport tp: tp.Use(); break;
+						case PickUp p: p.Take(); break;
+						case Spawner sp: sp.Spawn(); break;
+					}
+				}
+			}
+			LoadRequested();
+		}
+
+		/// <summary>The object of that name raises the event.</summary>
+		public static void Raise(string name, string eventName)
+		{
+			foreach (var go in Level.All.ToArray())
+				if (go != null && go.name == name && go.GetComponent<EventObject>() is EventObject e) e.Raise(eventName);
+			LoadRequested();
+		}
+
+		/// <summary>Every living actor whose name matches dies.</summary>
+		public static int Kill(string pattern)
+		{
+			var regex = Pattern(pattern);
+			var victims = Components<PlatformerActor>().Where(a => !a.IsDead && regex.IsMatch(a.name)).ToList();
+			foreach (var a in victims) a.Kill();
+			LoadRequested();
+			return victims.Count;
+		}
+
+		// A string pattern is a regular expression matched from the start of the name.
+		internal static Regex Pattern(string pattern) => new Regex("^(?:" + pattern + ")");
+
+		internal static Component AddComponent(GameObject go, Type type)
+		{
+			var c = (Component)Activator.CreateInstance(type, true);
+			c.Attach(go);
+			return c;
+		}
+
+		internal static IEnumerable<T> Components<T>() where T : Component
+		{
+			if (Level == null) yield break;
+			foreach (var go in Level.All.ToArray())
+				if (go != null)
+					foreach (var c in go.components.ToArray())
+						if (c is T t) yield return t;
+		}
+
+		internal static T Component<T>() where T : Component => Components<T>().FirstOrDefault();
+
+		internal static T FindOrMake<T>(LevelAPI level, string name) where T : Component
+		{
+			foreach (var go in level.All)
+				if (go != null && go.name == name && go.GetComponent<T>() is T found) return found;
+			var made = new GameObject(name);
+			level.Register(made, false);
+			return (T)AddComponent(made, typeof(T));
+		}
+
+		internal static T[] Matching<T>(LevelAPI level, Regex pattern) where T : Component
+		{
+			var found = new List<T>();
+			foreach (var go in level.All)
+				if (go != null && pattern.IsMatch(go.name) && go.GetComponent<T>() is T c) found.Add(c);
+			return found.ToArray();
+		}
+	}
+}
