@@ -51,9 +51,15 @@ namespace Butcher.Game.Actors
 
 		public void GiveWeapon(WeaponName name)
 		{
+			Arm(name);
+			UnityEngine.Debug.Log("weapon given to " + this.name + ": " + name);
+		}
+
+		// The player starts a level armed with a pistol.
+		internal void Arm(WeaponName name)
+		{
 			if (!Weapons.Contains(name)) Weapons.Add(name);
 			weapon = new Weapon { weaponName = name };
-			UnityEngine.Debug.Log("weapon given to " + this.name + ": " + name);
 		}
 
 		public void Kill()
@@ -76,7 +82,8 @@ namespace Butcher.Game.Actors
 
 		internal void RunController()
 		{
-			if (Controller == null || IsDead) return;
+			if (Controller == null || IsDead || !gameObject.activeSelf) return;
+			Controller.StartOnce();
 			Controller.Update();
 			Controller.UpdateAim();
 			if (Controller.feed.moveRight) transform.position += new Vector3(1, 0);

@@ -35,7 +35,7 @@ namespace Butcher.Core
 
 		public static void OnceEvent(MonoBehaviour target, string eventName, EventCallback callback) => Add(target, eventName, callback, true);
 
-		static void Add(Component target, string eventName, EventCallback callback, bool once)
+		internal static void Add(Component target, string eventName, EventCallback callback, bool once)
 		{
 			if (target == null) return;
 			var key = (target.gameObject, eventName);
@@ -48,7 +48,12 @@ namespace Butcher.Core
 			if (!handlers.TryGetValue((source.gameObject, eventName), out var list)) return;
 			foreach (var h in list.ToArray()) {
 				if (h.once) list.Remove(h);
-				h.callback(h.target as EventObject ?? source as EventObject, data);
+				// As in the game, a handler that fails is logged and the others still run.
+				try {
+					h.callback(h.target as EventObject ?? source as EventObject, data);
+				} catch (Exception e) {
+					Debug.Log("error in " + eventName + " handler of " + source.name + ": " + e.GetType().Name + ": " + e.Message);
+				}
 			}
 		}
 	}
@@ -56,16 +61,16 @@ namespace Butcher.Core
 	/// <summary>The events of one object, as `component.Events()` gives them.</summary>
 	public sealed class ObjectEvents
 	{
-		readonly MonoBehaviour target;
+		readonly Component target;
 
-		internal ObjectEvents(MonoBehaviour target) { this.target = target; }
+		internal ObjectEvents(Component target) { this.target = target; }
 
-		public void On(string eventName, EventCallback callback) => Events.OnEvent(target, eventName, callback);
+		public void On(string eventName, EventCallback callback) => Events.Add(target, eventName, callback, false);
 	}
 
 	public static class EventExtensions
 	{
-		public static ObjectEvents Events(this Component component) => new ObjectEvents(component as MonoBehaviour);
+		public static ObjectEvents Events(this Component component) => new ObjectEvents(component);
 	}
 }
 

@@ -67,6 +67,7 @@ namespace Butcher.Game.Level.ScriptEnvironment
 			player = Make("player").gameObject.AddComponent<PlatformerActor>();
 			player.gameObject.layer = 8;
 			player.gameObject.AddComponent<PlayerController>();
+			player.Arm(WeaponName.Pistol);
 			var camera = new GameObject("camera");
 			Register(camera, false);
 			camera.AddComponent<Butcher.CameraUtils.SideScroller>();
@@ -118,7 +119,11 @@ namespace Butcher.Game.Level.ScriptEnvironment
 		// One frame: the update callback, then every routine whose wait is over.
 		internal void RunFrame()
 		{
-			callbacks.update?.Invoke();
+			try {
+				callbacks.update?.Invoke();
+			} catch (Exception e) {
+				UnityEngine.Debug.Log("error in update of " + Name + ": " + e.GetType().Name + ": " + e.Message);
+			}
 			foreach (var c in routines.ToArray())
 				if (c.Ready(Host.Game.Frame)) c.Step(Host.Game.Frame);
 			routines.RemoveAll(c => c.Done);

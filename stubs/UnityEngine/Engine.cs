@@ -105,6 +105,16 @@ namespace UnityEngine
 		// Called once the component sits on its GameObject.
 		internal virtual void OnAttach() { }
 
+		bool started;
+
+		// The engine's Start message, sent once before the component first runs.
+		internal void StartOnce()
+		{
+			if (started) return;
+			started = true;
+			GetType().GetMethod("Start", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(this, null);
+		}
+
 		internal override bool IsGone => destroyed || gameObject == null || gameObject.destroyed;
 
 		public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();

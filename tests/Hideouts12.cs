@@ -1,0 +1,9 @@
+using Xunit;
+namespace Tests
+{
+	[Collection("host")]
+	public class TestHideouts12
+	{
+		public TestHideouts12() => Host.Game.NewSession();
+	}
+}
