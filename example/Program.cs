@@ -47,7 +47,7 @@ static class Program
 			case "run": inMenu = false; Host.Game.Load(w[1], w.Length > 2 && w[2] == "speedrun"); break;
 			case "use": Host.Game.Use(w[1]); break;
 			case "event": Host.Game.Raise(w[1], w[2]); break;
-			case "kill": Console.WriteLine(Host.Game.Kill(w[1]) + " killed"); break;
+			case "kill": Host.Game.Kill(w[1]); break;
 			case "press": Host.Menu.Press(Enum.Parse<GameKeyCode>(w[1])); break;
 			case "mouse": Pixelation.Instance.GameLocalMousePosition = new Vector2(Number(w[1]), Number(w[2])); break;
 			case "wait": Host.Game.Wait(Number(w[1])); break;

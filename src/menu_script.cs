@@ -654,7 +654,7 @@ public static class menu_script
 
         mainMenu.AddButton("Visit our homepage", new MenuCallback(delegate
         {
-            Process.Start("https://studio.example");
+            Process.Start(new ProcessStartInfo("https://studio.example") { UseShellExecute = true });
         }));
 
         mainMenu.AddButton("Exit", new MenuCallback(delegate

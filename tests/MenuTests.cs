@@ -14,11 +14,7 @@ namespace Tests
 	[Collection("host")]
 	public class MenuTests
 	{
-		public MenuTests()
-		{
-			Host.Game.NewSession();
-			Menu.Reset();
-		}
+		public MenuTests() => Host.Game.NewSession();
 
 		static SaveData Save => SaveGame.saveData;
 		static string Shown => Menu.Shown?.name;

@@ -68,8 +68,12 @@ namespace Butcher.Game.Actors
 			IsDead = true;
 			UnityEngine.Debug.Log(name + " killed");
 			Raise("kill");
+			OnKilled();
 			if (this == Host.Game.Level?.player) Host.Game.Level.PlayerDied();
 		}
+
+		// What else dying does.
+		internal virtual void OnKilled() { }
 
 		public void KillMessage(Vector2 direction) => Kill();
 
@@ -106,7 +110,12 @@ namespace Butcher.Game.Actors
 	/// <summary>The boss: the boss trigger's signal wakes it; it raises "phase2" and "kill".</summary>
 	public class Boss1AI : CircuitElement
 	{
-		internal override void OnAttach() => gameObject.AddComponent<Collider>();
+		// The boss is an actor too: killed, it raises "kill".
+		internal override void OnAttach()
+		{
+			gameObject.AddComponent<Collider>();
+			gameObject.AddComponent<PlatformerActor>();
+		}
 
 		public override void UpdateSignal(double value)
 		{

@@ -272,7 +272,9 @@ namespace Butcher.Game.Level.ScriptEnvironment
 				named ??= go;
 			}
 			if (named == null) {
-				if (!level.MayMake(name)) return null;
+				// A spawner's name stands for what it spawns: no spawned object is made under it.
+				bool spawned = type == typeof(Spawn) && Host.Game.Matching<Spawner>(level, new Regex("^" + Regex.Escape(name) + "$")).Length > 0;
+				if (spawned || !level.MayMake(name)) return null;
 				named = new GameObject(name);
 				level.Register(named);
 			}

@@ -361,7 +361,9 @@ namespace Butcher.Game.PickUps
 
 namespace Butcher.Game.Components
 {
-	public class Vehicle : UnityEngine.MonoBehaviour
+	/// <summary>A car of the level: an actor that, wrecked, is gone.</summary>
+	public class Vehicle : PlatformerActor
 	{
+		internal override void OnKilled() => Destroy(gameObject);
 	}
 }

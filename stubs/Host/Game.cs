@@ -35,7 +35,7 @@ namespace Host
 
 		public static Type FindScript(string name) => Scripts.GetType(name);
 
-		/// <summary>Starts over as a newly started game: no level, a new save, an empty log.</summary>
+		/// <summary>Starts over as a newly started game: no level, a new save and menu, an empty log.</summary>
 		public static void NewSession()
 		{
 			Level = null;
@@ -45,6 +45,7 @@ namespace Host
 			SteamworksWrapper.Steam.IsInitialized = false;
 			SteamworksWrapper.Steam.UserStats.Achievements.Clear();
 			UnityEngine.Debug.Lines.Clear();
+			Menu.Reset();
 		}
 
 		/// <summary>Puts an object in the level that the next `Load` runs.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the engine's menu library (UnityShared.Menu): the value rows of a submenu,
-// each over a setting that it changes on click or left/right and shows.
+// each over a setting (UnityShared.IO.ConfigIO) that it changes on click or left/right and shows.
 using System;
 using System.Globalization;
 using UnityEngine;

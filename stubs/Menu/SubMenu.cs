@@ -6,6 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityShared.Input;
 using Butcher.Game.UI.Menu;
 
 namespace UnityShared.Menu
@@ -220,6 +221,7 @@ namespace UnityShared.Menu
 			if (shown != null && shown != this) shown.gameObject.SetActive(false);
 			gameObject.SetActive(true);
 			shown = this;
+			GameInput.waiting = null;
 			UnityEngine.Debug.Log("submenu " + name + " shown");
 			if (alwaysAutoSelectControl) Visible().FirstOrDefault(r => r.kind == "button")?.GetComponent<MenuEventTriggers>().Select();
 		}
