@@ -61,7 +61,7 @@ namespace Tests
 			Host.Game.Wait(2);
 			Assert.Equal(96, hook.Length);
 			Assert.Equal(-96, Actor("start_corpse").transform.position.y);
-			Host.Game.Wait(12);
+			Host.Game.Wait(26);
 			Assert.Equal(8, hook.Length);
 			Assert.Equal(0, corpseSwitch.State);
 			Assert.True(corpseSwitch.IsActive);
@@ -207,8 +207,7 @@ namespace Tests
 
 			Host.Game.Use("door1_switch");
 			Host.Game.Use("backtracking_trigger");
-			// This level's door switch flips both ways: the second flip starts the arena.
-			Find<Switch>("door1_switch").IsActive = true;
+			// The second flip of the door switch, after backtracking, starts the arena.
 			Host.Game.Use("door1_switch");
 			Assert.True(level.InArena);
 			Assert.False(Find<Switch>("elevator1_switch2").IsActive);

@@ -20,15 +20,12 @@ namespace Butcher.Game.Objects
 
 		public virtual void UpdateSignal(double value) => Drive(value);
 
-		// What a connection hands on; by default the same as a script's UpdateSignal.
-		internal virtual void Receive(double value) => UpdateSignal(value);
-
 		// Sets the state; a change (or any firing, with always) drives the outputs and raises change_state.
 		internal void Drive(double value, bool always = false)
 		{
 			if (State == value && !always) return;
 			State = value;
-			foreach (var o in outputs.ToArray()) o.Receive(value);
+			foreach (var o in outputs.ToArray()) o.UpdateSignal(value);
 			Raise("change_state", value);
 		}
 	}
@@ -44,7 +41,7 @@ namespace Butcher.Game.Objects
 		{
 			internal CircuitElement target;
 
-			public override void UpdateSignal(double value) => target.Receive(value.IsON() ? 0 : 1);
+			public override void UpdateSignal(double value) => target.UpdateSignal(value.IsON() ? 0 : 1);
 		}
 
 		sealed class Delay : CircuitElement
@@ -57,7 +54,7 @@ namespace Butcher.Game.Objects
 			IEnumerator Later(double value)
 			{
 				yield return new WaitForSeconds(seconds);
-				target.Receive(value);
+				target.UpdateSignal(value);
 			}
 		}
 
@@ -89,23 +86,14 @@ namespace Butcher.Game.Objects
 			Drive(value);
 		}
 
-		// A switch the player turned on stays locked until the circuit turns it off or the
-		// script frees it.
-		internal override void Receive(double value)
-		{
-			UpdateSignal(value);
-			if (!value.IsON()) IsActive = true;
-		}
-
+		// The player flips it, unless the script made it inactive.
 		internal void Use()
 		{
 			if (!IsActive) {
 				UnityEngine.Debug.Log("switch " + name + " is locked");
 				return;
 			}
-			bool on = !State.IsON();
-			UpdateSignal(on ? 1 : 0);
-			if (on) IsActive = false;
+			UpdateSignal(State.IsON() ? 0 : 1);
 		}
 	}
 
@@ -153,7 +141,7 @@ namespace Butcher.Game.Objects
 		public void Open()
 		{
 			if (stops.Count > 0) MoveTo(System.Math.Min(stop + 1, stops.Count - 1));
-			else if (!IsOpen) UnityEngine.Debug.Log("door " + name + " opened");
+			else if (!IsOpen) UnityEngine.Debug.Log("door " + name + " opened" + AtSpeed);
 			IsOpen = true;
 			Drive(1);
 		}
@@ -161,7 +149,7 @@ namespace Butcher.Game.Objects
 		public void Close()
 		{
 			if (stops.Count > 0) MoveTo(System.Math.Max(stop - 1, 0));
-			else if (IsOpen) UnityEngine.Debug.Log("door " + name + " closed");
+			else if (IsOpen) UnityEngine.Debug.Log("door " + name + " closed" + AtSpeed);
 			IsOpen = false;
 			Drive(0);
 		}
@@ -171,8 +159,11 @@ namespace Butcher.Game.Objects
 			if (next == stop) return;
 			stop = next;
 			transform.position = stops[stop];
-			UnityEngine.Debug.Log("door " + name + " moved to stop " + (stop + 1) + " " + stops[stop]);
+			UnityEngine.Debug.Log("door " + name + " moved to stop " + (stop + 1) + " " + stops[stop] + AtSpeed);
 		}
+
+		// A move is as fast as the opening speed at the time it starts.
+		string AtSpeed => OpeningSpeed == 1 ? "" : " at speed " + OpeningSpeed;
 
 		public override void UpdateSignal(double value)
 		{

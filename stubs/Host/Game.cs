@@ -112,6 +112,8 @@ namespace Host
 						case Butcher.Game.Objects.Switch s: s.Use(); break;
 						case Butcher.Game.Objects.Trigger t: t.Enter(); break;
 						case Teleport tp: tp.Use(); break;
+						// A bare circuit element the player walks into fires as a trigger does.
+						case CircuitElement e when e.GetType() == typeof(CircuitElement): e.Drive(1, true); break;
 						case PickUp p: p.Take(); break;
 						case Spawner sp: sp.Spawn(); break;
 					}

@@ -54,8 +54,9 @@ namespace UnityEngine
 							stack.Push(nested);
 							continue;
 						case Coroutine other:
-							if (other.Done) continue;
-							waitingFor = other;
+							// One that has already ended is waited for until the next frame.
+							if (other.Done) wakeFrame = frame + 1;
+							else waitingFor = other;
 							return;
 						case WaitForSeconds wait:
 							wakeFrame = frame + Math.Max(1, (int)Math.Ceiling(wait.seconds * Host.Game.FramesPerSecond - 1e-4));
