@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Butcher.CameraUtils;
-using Butcher.Core;
 using Butcher.Game;
 using Butcher.Game.Actors;
 using Butcher.Game.Level;
