@@ -76,11 +76,11 @@ namespace Butcher.Game.UI
 
 	public static class CursorManager
 	{
-		public static object Cursor { get; private set; }
+		static object current;
 
 		public static void SetCursor(object cursor)
 		{
-			Cursor = cursor;
+			current = cursor;
 			UnityEngine.Debug.Log(cursor == null ? "cursor reset" : "cursor set");
 		}
 	}
@@ -90,8 +90,8 @@ namespace Butcher.Game.Particles
 {
 	public static class SharedParticleSystem
 	{
-		/// <summary>Particles emitted, by system name.</summary>
-		public static readonly Dictionary<string, int> Emitted = new Dictionary<string, int>();
+		// Particles emitted, by system name.
+		static readonly Dictionary<string, int> Emitted = new Dictionary<string, int>();
 
 		public static void Emit(string systemName, int count, Vector2 position, Vector2 velocity, float size, float lifetime)
 		{

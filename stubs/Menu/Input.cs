@@ -129,8 +129,6 @@ namespace UnityShared.Input
 
 		/// <summary>The mappings as last saved, by name.</summary>
 		public IReadOnlyDictionary<string, GameKeyCode> Saved { get; private set; }
-		/// <summary>Inputs that calibration found noisy; rebinding skips them.</summary>
-		public IReadOnlyCollection<GameKeyCode> IgnoredKeys => ignored;
 
 		public JoystickConfig(string name)
 		{

@@ -93,7 +93,12 @@ namespace UnityShared.Menu
 				return;
 			}
 			GetComponent<MenuEventTriggers>()?.Select();
-			click();
+			// As in the game, a handler that fails is logged and the menu goes on.
+			try {
+				click();
+			} catch (Exception e) {
+				UnityEngine.Debug.Log("error in " + Name + ": " + e.GetType().Name + ": " + e.Message);
+			}
 		}
 	}
 
