@@ -102,22 +102,21 @@ namespace Host
 			for (int i = 0; i < frames; i++) Step();
 		}
 
-		/// <summary>The player uses the object of that name.</summary>
+		/// <summary>The player uses the first object of that name that can be used.</summary>
 		public static void Use(string name)
 		{
-			foreach (var go in Level.All.ToArray()) {
-				if (go == null || go.name != name) continue;
-				foreach (var c in go.components.ToArray()) {
-					switch (c) {
-						case Butcher.Game.Objects.Switch s: s.Use(); break;
-						case Butcher.Game.Objects.Trigger t: t.Enter(); break;
-						case Teleport tp: tp.Use(); break;
-						// A bare circuit element the player walks into fires as a trigger does.
-						case CircuitElement e when e.GetType() == typeof(CircuitElement): e.Drive(1, true); break;
-						case PickUp p: p.Take(); break;
-						case Spawner sp: sp.Spawn(); break;
-					}
+			foreach (var c in Level.All.Where(go => go != null && go.name == name).SelectMany(go => go.components).ToArray()) {
+				switch (c) {
+					case Butcher.Game.Objects.Switch s: s.Use(); break;
+					case Butcher.Game.Objects.Trigger t: t.Enter(); break;
+					case Teleport tp: tp.Use(); break;
+					// A bare circuit element the player walks into fires as a trigger does.
+					case CircuitElement e when e.GetType() == typeof(CircuitElement): e.Drive(1, true); break;
+					case PickUp p: p.Take(); break;
+					case Spawner sp: sp.Spawn(); break;
+					default: continue;
 				}
+				break;
 			}
 			LoadRequested();
 		}
