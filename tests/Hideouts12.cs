@@ -14,15 +14,8 @@ namespace Tests
 {
 	/// <summary>The ironworks (h1) and old military base (h2) levels, run through their own Run.</summary>
 	[Collection("host")]
-	public class TestHideouts12 : System.IDisposable
+	public class TestHideouts12 : HostTest
 	{
-		public TestHideouts12() => Host.Game.NewSession();
-
-		// No script or routine may end in an error.
-		public void Dispose() => Assert.DoesNotContain(UnityEngine.Debug.Lines, l => l.StartsWith("error"));
-
-		static T Add<T>(string name, float x = 0, float y = 0) where T : Component => (T)Host.Game.Add(typeof(T), name, x, y);
-
 		static void AddSpawners(string name, int count)
 		{
 			for (int i = 0; i < count; i++) Add<Spawner>(name, 10 * i, 0);

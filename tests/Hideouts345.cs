@@ -14,15 +14,8 @@ namespace Tests
 {
 	/// <summary>The jungle, volcano, city and boss scripts, run through their own Run as the host calls them.</summary>
 	[Collection("host")]
-	public class TestHideouts345 : System.IDisposable
+	public class TestHideouts345 : HostTest
 	{
-		public TestHideouts345() => Host.Game.NewSession();
-
-		// A script's error is logged, not thrown: none may have happened.
-		public void Dispose() => Assert.DoesNotContain(UnityEngine.Debug.Lines, l => l.StartsWith("error"));
-
-		static T Add<T>(string name, float x = 0, float y = 0) where T : Component => (T)Host.Game.Add(typeof(T), name, x, y);
-
 		static T Find<T>(string name) where T : Component => Host.Game.Level.objects.Find<T>(name);
 
 		static bool IsOpen(string door) => Find<Door>(door).IsOpen;

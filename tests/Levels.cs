@@ -16,12 +16,8 @@ namespace Tests
 {
 	/// <summary>The test levels, the demo and the hub, run through their own Run as the host calls them.</summary>
 	[Collection("host")]
-	public class TestLevels
+	public class TestLevels : HostTest
 	{
-		public TestLevels() => Host.Game.NewSession();
-
-		static T Add<T>(string name, float x = 0, float y = 0) where T : Component => (T)Host.Game.Add(typeof(T), name, x, y);
-
 		[Theory]
 		[InlineData("city_test", "levels/hideouts/city")]
 		[InlineData("h6m1", "levels/hideouts/ironworks_facility")]
@@ -226,10 +222,8 @@ namespace Tests
 
 	/// <summary>The rules of the level host that the scripts rest on.</summary>
 	[Collection("host")]
-	public class TestLevelHost
+	public class TestLevelHost : HostTest
 	{
-		public TestLevelHost() => Host.Game.NewSession();
-
 		[Fact]
 		public void OnceEventFiresOnceAndOnEventEachTime()
 		{
@@ -277,7 +271,7 @@ namespace Tests
 		[Fact]
 		public void FindAllMatchesFromTheStartOfTheNameAndTakesARegexAsGiven()
 		{
-			foreach (var name in new[] { "guard", "guard_2", "jetpack_guard" }) Host.Game.Add(typeof(Spawner), name);
+			foreach (var name in new[] { "guard", "guard_2", "jetpack_guard" }) Add<Spawner>(name);
 			var level = Host.Game.Load("test_level2");
 			Assert.Equal(new[] { "guard", "guard_2" }, level.spawners.FindAll("guard").Select(s => s.name));
 			Assert.Equal(3, level.spawners.FindAll(new System.Text.RegularExpressions.Regex("guard")).Length);
@@ -286,8 +280,8 @@ namespace Tests
 		[Fact]
 		public void WaitForWaveKillsCountsOnlyWhatSpawnedSinceTheCounterStarted()
 		{
-			Host.Game.Add(typeof(Spawner), "a");
-			Host.Game.Add(typeof(Spawner), "b");
+			Add<Spawner>("a");
+			Add<Spawner>("b");
 			var level = Host.Game.Load("test_level2");
 			level.SpawnAllNow(level.spawners.FindAll("a"));
 			level.StartWaveCounter();

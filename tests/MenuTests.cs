@@ -12,10 +12,8 @@ namespace Tests
 {
 	/// <summary>The menu (issue 6), built and used through menu_script's own handlers as the host joins them.</summary>
 	[Collection("host")]
-	public class MenuTests
+	public class MenuTests : HostTest
 	{
-		public MenuTests() => Host.Game.NewSession();
-
 		static SaveData Save => SaveGame.saveData;
 		static string Shown => Menu.Shown?.name;
 
@@ -135,10 +133,10 @@ namespace Tests
 			var browser = Browser;
 			Assert.Equal(8, browser.Hideouts.Count);
 			Assert.Equal(25, browser.Hideouts.Sum(h => h.levels.Length));
-			Menu.Choose("h2m3");
+			Menu.Choose("demo2");
 			Assert.Equal("difficulty_browser", Shown);
 			Menu.Click("Harder");
-			Assert.Equal("h2m3", Host.Game.Level.Name);
+			Assert.Equal("demo2", Host.Game.Level.Name);
 			Assert.Equal(Difficulty.HARDER, browser.StartedDifficulty);
 			Assert.False(ScriptEnvironment.IsSpeedrunning);
 		}
