@@ -83,8 +83,6 @@ namespace UnityEngine
 				if (type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-
-		internal override bool IsGone => destroyed;
 	}
 
 	public class Component : Object
@@ -156,12 +154,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled { get; set; } = true;
-	}
-
-	public class MonoBehaviour : Behaviour
+	public class MonoBehaviour : Component
 	{
 	}
 
