@@ -50,7 +50,6 @@ namespace Butcher.Game.UI
 		static readonly Dictionary<string, HUD> huds = new Dictionary<string, HUD>();
 
 		public string Message { get; private set; } = "";
-		public bool Hidden { get; private set; }
 		readonly string player;
 
 		HUD(string player) { this.player = player; }
@@ -67,22 +66,12 @@ namespace Butcher.Game.UI
 			Message = text;
 		}
 
-		public static void HideAll()
-		{
-			foreach (var hud in huds.Values) hud.Hidden = true;
-			UnityEngine.Debug.Log("HUD hidden");
-		}
+		public static void HideAll() => UnityEngine.Debug.Log("HUD hidden");
 	}
 
 	public static class CursorManager
 	{
-		static object current;
-
-		public static void SetCursor(object cursor)
-		{
-			current = cursor;
-			UnityEngine.Debug.Log(cursor == null ? "cursor reset" : "cursor set");
-		}
+		public static void SetCursor(object cursor) => UnityEngine.Debug.Log(cursor == null ? "cursor reset" : "cursor set");
 	}
 }
 
