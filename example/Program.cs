@@ -42,7 +42,7 @@ static class Program
 			case "add":
 				var type = typeof(Host.Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == w[1] && t.IsSubclassOf(typeof(Component)) && t.IsPublic)
 					?? throw new ArgumentException("no object type " + w[1]);
-				Host.Game.Add(type, w[2], w.Length > 4 ? Number(w[3]) : 0, w.Length > 4 ? Number(w[4]) : 0);
+				Host.Game.Add(type, w[2], w.Length > 4 ? Number(w[3]) : 0, w.Length > 4 ? Number(w[4]) : 0, w[^1] == "pickup");
 				break;
 			case "run": inMenu = false; Host.Game.Load(w[1], w.Length > 2 && w[2] == "speedrun"); break;
 			case "use": Host.Game.Use(w[1]); break;

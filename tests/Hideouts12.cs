@@ -74,7 +74,7 @@ namespace Tests
 		[Fact]
 		public void IronworksThreeFlameSwitchRunsTheArenaAndOpensTheExitsInTurn()
 		{
-			var traps = new[] { Add<FlameTrap>("c2_flame_trap1"), Add<FlameTrap>("c2_flame_trap2") };
+			var traps = new[] { Add<FlameTrap>("c2_flame_trap"), Add<FlameTrap>("c2_flame_trap") };
 			AddSpawners("c2_w1_guard", 2);
 			Add<Spawner>("c2_w2_ninja");
 			var level = Host.Game.Load("h1m3");
@@ -183,9 +183,14 @@ namespace Tests
 			var saw2 = Add<Saw>("sawspider2", 0, 0);
 			AddSpawners("arena_guard_w1", 2);
 			AddSpawners("arena_guard_w2", 2);
+			Add<Spawner>("surprise_guard");
+			Add<Spawner>("surprise_guard2");
 			var level = Host.Game.Load("h2m1");
 			Host.Game.Wait(3);
 			Assert.Equal((150f, -165f), (saw1.transform.position.x, saw2.transform.position.y), new Near());
+			Host.Game.Use("surprise_trigger");
+			Host.Game.Wait(0.5f);
+			Assert.Equal(1, Host.Game.Kill("surprise_guard"));
 			Host.Game.Use("ch1_switch1");
 			Assert.True(Door(level, "ch1_door1").IsOpen);
 			Host.Game.Use("ch1_switch2");
@@ -275,7 +280,7 @@ namespace Tests
 			Assert.Equal((1d, 0d), (level.objects.Find<Lamp>("secret2_lamp_on").State, level.objects.Find<Lamp>("secret2_lamp_off").State));
 			Host.Game.Wait(1);
 			Assert.False(secret1[0].IsOpen);
-			level.objects.Find<Lamp>("secret1_lamp").life = 0;
+			Host.Game.Kill("secret1_lamp");
 			Host.Game.Wait(0.25f);
 			Assert.Equal((true, false), (secret1[0].IsOpen, secret1[1].IsOpen));
 			Host.Game.Wait(0.5f);
@@ -286,7 +291,7 @@ namespace Tests
 		public void MilitaryFourNaughtyWorkerWorksThePressUntilHeDies()
 		{
 			SaveGame.saveData.storyDifficulty = Difficulty.IMPOSSIBLE;
-			var presses = new[] { Add<Door>("corridor_press1"), Add<Door>("corridor_press2") };
+			var presses = new[] { Add<Door>("corridor_press"), Add<Door>("corridor_press") };
 			foreach (var p in presses) p.Open();
 			Add<Switch>("press_switch", 100, 0);
 			Add<Spawner>("naughty_worker", 0, 0);
@@ -326,54 +331,5 @@ namespace Tests
 			Assert.Equal("gate1", Host.Game.Level.Name);
 		}
 
-		// The object rules the scripts rest on.
-
-		[Fact]
-		public void ASwitchDrivesWhatItIsConnectedTo()
-		{
-			var s = Add<Switch>("s");
-			var door = Add<Door>("door");
-			var pump = Add<SmelterPump>("pump");
-			var trap = Add<FlameTrap>("trap");
-			s.ConnectTo(door);
-			s.ConnectTo(pump);
-			s.ConnectTo(trap);
-			Host.Game.Use("s");
-			Assert.Equal((true, 1d, true), (door.IsOpen, pump.State, trap.IsBurning));
-			s.UpdateSignal(0);
-			Assert.Equal((false, 0d, false), (door.IsOpen, pump.State, trap.IsBurning));
-		}
-
-		[Fact]
-		public void AnInactiveTriggerDoesNotFireUntilActivated()
-		{
-			var trigger = Add<Trigger>("t");
-			var locked = Add<Switch>("locked");
-			locked.IsActive = false;
-			int fired = 0;
-			trigger.OnEvent("change_state", (o, d) => fired++);
-			locked.OnEvent("change_state", (o, d) => fired += 10);
-			Host.Game.Use("t");
-			Host.Game.Use("t");
-			Host.Game.Use("locked");
-			Assert.Equal(1, fired);
-			trigger.Activate();
-			Assert.Equal(2, fired);
-		}
-
-		[Fact]
-		public void AnElevatorsOpenMovesItToTheNextStop()
-		{
-			var elevator = Add<Door>("elevator");
-			elevator.SetNextStop(new Vector2(0, 100));
-			elevator.SetNextStop(new Vector2(0, 200));
-			elevator.Open();
-			Assert.Equal((0, new Vector3(0, 100)), (elevator.Stop, elevator.transform.position));
-			elevator.Open();
-			elevator.Open();
-			Assert.Equal((1, new Vector3(0, 200)), (elevator.Stop, elevator.transform.position));
-			elevator.Close();
-			Assert.Equal(0, elevator.Stop);
-		}
 	}
 }

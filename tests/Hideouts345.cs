@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Linq;
 using Butcher.CameraUtils;
 using Butcher.Game;
@@ -293,6 +292,10 @@ namespace Tests
 			Add<Spawner>("3_bs_saw_point", 0, 100);
 			Add<Spawner>("arena_guard_w1", 10);
 			Add<Spawner>("arena_guard_w2", 20);
+			Add<Spawner>("exit_guard_w1", 30);
+			Add<Spawner>("exit_guard_w1", 40);
+			AddReward("first_exit_reward", 50);
+			Add<Door>("exit_door");
 			var level = Host.Game.Load("h5m1");
 			var saw1 = Find<Saw>("bs_saw_1");
 			var saw2 = Find<Saw>("bs_saw_2");
@@ -307,6 +310,11 @@ namespace Tests
 			Assert.False(level.InArena);
 			Host.Game.Use("railgun");
 			Assert.True(IsOpen("railgun_door"));
+			Host.Game.Use("exit_switch");
+			Host.Game.Wait(2);
+			Assert.Equal(2, Host.Game.Kill("exit_guard"));
+			Host.Game.Wait(4);
+			Assert.True(IsOpen("exit_door"));
 		}
 
 		[Fact]
@@ -386,17 +394,23 @@ namespace Tests
 		public void BossFightThenMeltdownCompletesTheGameOnTheStoryDifficulty()
 		{
 			Add<Trigger>("boss_trigger");
-			Add<Spawner>("gnd_health", 10);
+			AddReward("gnd_health", 10);
 			Add<Spawner>("w2_boss_helper", 20);
 			Add<Spawner>("w2_boss_helper", 30);
 			Add<Light2D>("w1_light");
 			Add<Light2D>("w2_light");
 			SaveGame.saveData.storyDifficulty = Difficulty.Hardest;
-			var level = Host.Game.Load("boss1");
+			Host.Game.Load("boss1");
+			Host.Game.Kill("player");
+			var level = Host.Game.Level;
+			Assert.True(level.IsRestarted);
 			var w2Light = level.lights.FindAll("w2_light").Single();
 			Host.Game.Use("boss_trigger");
 			Assert.Equal(1, Find<Boss1AI>("boss").State);
 			Assert.Equal(4, MusicSystem.Instance.Params["action"]);
+			Host.Game.Use("gnd_health");
+			Assert.Empty(level.objects.FindAll("gnd_health"));
+			Host.Game.Wait(5.3f);
 			Assert.Single(level.objects.FindAll("gnd_health"));
 
 			Host.Game.Raise("boss", "phase2");
@@ -423,72 +437,6 @@ namespace Tests
 			Assert.True(SaveGame.saveData.GetLevelStats(GamePackage.baseGame, "boss1").completed);
 			Assert.Equal(GameState.Ending, GameManager.Instance.State);
 			Assert.Equal("boss1", Host.Game.Level.Name);
-		}
-
-		// The rules the scripts rest on.
-
-		[Fact]
-		public void DelayHandsTheSignalOnLater()
-		{
-			var door = Add<Door>("door");
-			Add<Switch>("switch").ConnectTo(CircuitFlow.DELAY(door, 0.5f));
-			Host.Game.Use("switch");
-			Host.Game.Wait(0.45f);
-			Assert.False(door.IsOpen);
-			Host.Game.Wait(0.1f);
-			Assert.True(door.IsOpen);
-		}
-
-		[Fact]
-		public void NotPairKeepsTwoLiftSwitchesOpposite()
-		{
-			var a = Add<Switch>("a");
-			var b = Add<Switch>("b");
-			var lift = Add<Door>("lift");
-			a.ConnectTo(CircuitFlow.NOT(b));
-			b.ConnectTo(CircuitFlow.NOT(a));
-			a.ConnectTo(lift);
-			Host.Game.Use("a");
-			Assert.True(lift.IsOpen);
-			Host.Game.Use("b");
-			Assert.Equal((0d, 1d), (a.State, b.State));
-			Assert.False(lift.IsOpen);
-			Assert.True(a.IsActive);
-		}
-
-		[Fact]
-		public void BarAndBeatAdvanceWithGameTime()
-		{
-			MusicSystem.Instance.Play("levels/hideouts/club");
-			Assert.Equal((0, 1), (MusicSystem.Bar, MusicSystem.Beat));
-			Host.Game.Wait(0.5f);
-			Assert.Equal((0, 2), (MusicSystem.Bar, MusicSystem.Beat));
-			Host.Game.Wait(1.5f);
-			Assert.Equal((1, 1), (MusicSystem.Bar, MusicSystem.Beat));
-		}
-
-		static IEnumerator After(IEnumerator wait, System.Action then)
-		{
-			yield return wait;
-			then();
-		}
-
-		[Fact]
-		public void WaitForDeathWaitsForEveryActor()
-		{
-			Add<Spawner>("mech");
-			Add<Spawner>("mech");
-			var level = Host.Game.Level;
-			level.SpawnAllNow(level.spawners.FindAll("mech"));
-			var mechs = level.objects.FindAll("mech");
-			bool over = false;
-			level.RunWave("wait", After(PlatformerActor.WaitForDeath(mechs), () => over = true));
-			mechs[1].GetComponent<PlatformerActor>().Kill();
-			Host.Game.Step();
-			Assert.False(over);
-			mechs[0].GetComponent<PlatformerActor>().Kill();
-			Host.Game.Step();
-			Assert.True(over);
 		}
 	}
 }

@@ -13,5 +13,8 @@ namespace Tests
 		public void Dispose() => Assert.DoesNotContain(UnityEngine.Debug.Lines, l => l.StartsWith("error"));
 
 		protected static T Add<T>(string name, float x = 0, float y = 0) where T : Component => (T)Host.Game.Add(typeof(T), name, x, y);
+
+		// A spawner of rewards: it spawns a pickup.
+		protected static void AddReward(string name, float x = 0) => Host.Game.Add(typeof(Butcher.Game.Level.Spawner), name, x, 0, true);
 	}
 }

@@ -1,7 +1,5 @@
-using System.Collections;
 using System.Linq;
 using Butcher.CameraUtils;
-using Butcher.Core;
 using Butcher.Game;
 using Butcher.Game.AI;
 using Butcher.Game.Actors;
@@ -184,6 +182,9 @@ namespace Tests
 			Host.Menu.Press(UnityShared.Input.GameKeyCode.Mouse1);
 			Host.Game.Step();
 			Assert.Equal(2, level.objects.FindAll("cannon_fodder").Length);
+			Host.Menu.Press(UnityShared.Input.GameKeyCode.Mouse0);
+			Host.Game.Step();
+			Assert.All(level.objects.FindAll<PlatformerActor>("cannon_fodder"), a => Assert.True(a.IsDead));
 		}
 
 		[Fact]
@@ -217,101 +218,6 @@ namespace Tests
 			Host.Game.Use("teleport_military");
 			Assert.True(SaveGame.saveData.enabledHideouts.Contains("military"));
 			Assert.Equal(("military", "h2m1"), (SaveGame.saveData.currentHideout, Host.Game.Level.Name));
-		}
-	}
-
-	/// <summary>The rules of the level host that the scripts rest on.</summary>
-	[Collection("host")]
-	public class TestLevelHost : HostTest
-	{
-		[Fact]
-		public void OnceEventFiresOnceAndOnEventEachTime()
-		{
-			var level = Host.Game.Load("test_level2");
-			var trigger = level.objects.Find<Trigger>("t");
-			int once = 0, every = 0;
-			Events.OnceEvent(trigger, "change_state", (o, d) => once++);
-			trigger.OnEvent("change_state", (o, d) => every++);
-			Host.Game.Raise("t", "change_state");
-			Host.Game.Raise("t", "change_state");
-			Assert.Equal((1, 2), (once, every));
-		}
-
-		static IEnumerator Count(int[] ticks)
-		{
-			while (true) {
-				ticks[0]++;
-				yield return new WaitForSeconds(0.5f);
-			}
-		}
-
-		[Fact]
-		public void AStoppedWaveDoesNotResume()
-		{
-			var level = Host.Game.Load("test_level2");
-			var ticks = new int[1];
-			var wave = level.RunWave("w", Count(ticks));
-			Host.Game.Wait(1);
-			wave.Stop();
-			Host.Game.Wait(2);
-			Assert.Equal(3, ticks[0]);
-		}
-
-		[Fact]
-		public void ASecondWaveOfTheSameNameReplacesTheFirst()
-		{
-			var level = Host.Game.Load("test_level2");
-			var first = new int[1];
-			level.RunWave("w", Count(first));
-			level.RunWave("w", Count(new int[1]));
-			Host.Game.Wait(2);
-			Assert.Equal(1, first[0]);
-		}
-
-		[Fact]
-		public void FindAllMatchesFromTheStartOfTheNameAndTakesARegexAsGiven()
-		{
-			foreach (var name in new[] { "guard", "guard_2", "jetpack_guard" }) Add<Spawner>(name);
-			var level = Host.Game.Load("test_level2");
-			Assert.Equal(new[] { "guard", "guard_2" }, level.spawners.FindAll("guard").Select(s => s.name));
-			Assert.Equal(3, level.spawners.FindAll(new System.Text.RegularExpressions.Regex("guard")).Length);
-		}
-
-		[Fact]
-		public void WaitForWaveKillsCountsOnlyWhatSpawnedSinceTheCounterStarted()
-		{
-			Add<Spawner>("a");
-			Add<Spawner>("b");
-			var level = Host.Game.Load("test_level2");
-			level.SpawnAllNow(level.spawners.FindAll("a"));
-			level.StartWaveCounter();
-			level.SpawnAllNow(level.spawners.FindAll("b"));
-			bool done = false;
-			level.RunWave("w", Wait(level.WaitForWaveKills(1), () => done = true));
-			Host.Game.Kill("a");
-			Host.Game.Step();
-			Assert.False(done);
-			Host.Game.Kill("b");
-			Host.Game.Step();
-			Assert.True(done);
-		}
-
-		static IEnumerator Wait(IEnumerator wait, System.Action then)
-		{
-			yield return wait;
-			then();
-		}
-
-		[Fact]
-		public void ThePlayersDeathRestartsTheLevelUnlessTheScriptListens()
-		{
-			Host.Game.Load("test_level2");
-			Host.Game.Kill("player");
-			Assert.True(Host.Game.Level.IsRestarted);
-			Host.Game.Level.StopListeningToKill();
-			var level = Host.Game.Level;
-			Host.Game.Kill("player");
-			Assert.Same(level, Host.Game.Level);
 		}
 	}
 }

@@ -336,10 +336,12 @@ namespace Butcher.Game.Level
 {
 	using Butcher.Game.Level.ScriptEnvironment;
 
-	/// <summary>Spawns an actor named like itself at its position.</summary>
+	/// <summary>Spawns an actor named like itself at its position, or the pickup that the layout says.</summary>
 	public class Spawner : MonoBehaviour
 	{
 		public event Action onSpawnCalled;
+		// A spawner of rewards: what it spawns is no enemy and is not counted.
+		internal bool spawnsPickUp;
 
 		public Spawn SpawnNow()
 		{
@@ -347,13 +349,16 @@ namespace Butcher.Game.Level
 			var level = Host.Game.Level;
 			var go = new GameObject(name);
 			go.transform.position = transform.position;
-			go.layer = 9;
 			level.Register(go);
 			var spawn = go.AddComponent<Spawn>();
-			var actor = go.AddComponent<PlatformerActor>();
-			go.AddComponent<Collider>();
-			go.AddComponent<Rigidbody>();
-			level.Count(actor);
+			if (spawnsPickUp) {
+				go.AddComponent<Butcher.Game.PickUps.PickUp>();
+			} else {
+				go.layer = 9;
+				level.Count(go.AddComponent<PlatformerActor>());
+				go.AddComponent<Collider>();
+				go.AddComponent<Rigidbody>();
+			}
 			UnityEngine.Debug.Log("spawned " + name + " at " + transform.position);
 			return spawn;
 		}

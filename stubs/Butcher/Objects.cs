@@ -181,6 +181,12 @@ namespace Butcher.Game.Objects
 		/// <summary>Shot to 0, the lamp is broken.</summary>
 		public int life = 1;
 
+		internal void Break()
+		{
+			life = 0;
+			UnityEngine.Debug.Log("lamp " + name + " broken");
+		}
+
 		public override void UpdateSignal(double value)
 		{
 			if (value.IsON() != State.IsON()) UnityEngine.Debug.Log("lamp " + name + (value.IsON() ? " on" : " off"));

@@ -29,6 +29,9 @@ namespace Host
 
 		static (string name, IGamePackage package, bool restarted)? request;
 
+		// What was put in the level before its first run; a restart lays it out again.
+		static readonly List<(Type type, string name, float x, float y, bool spawnsPickUp)> layout = new();
+
 		/// <summary>The assembly that holds the scripts of src/.</summary>
 		public static Assembly Scripts => scripts ??= Assembly.Load("Scripts");
 		static Assembly scripts;
@@ -40,6 +43,7 @@ namespace Host
 		{
 			Level = null;
 			request = null;
+			layout.Clear();
 			ScriptEnvironment.IsSpeedrunning = false;
 			SaveGame.Reset();
 			SteamworksWrapper.Steam.IsInitialized = false;
@@ -48,14 +52,25 @@ namespace Host
 			Menu.Reset();
 		}
 
-		/// <summary>Puts an object in the level that the next `Load` runs.</summary>
-		public static Component Add(Type type, string name, float x = 0, float y = 0)
+		/// <summary>Puts an object in the level that the next `Load` runs; a spawner may hand out a pickup.</summary>
+		public static Component Add(Type type, string name, float x = 0, float y = 0, bool spawnsPickUp = false)
 		{
-			if (Level == null || Level.started) Level = new LevelAPI();
+			if (Level == null || Level.started) {
+				Level = new LevelAPI();
+				layout.Clear();
+			}
+			layout.Add((type, name, x, y, spawnsPickUp));
+			return Place(type, name, x, y, spawnsPickUp);
+		}
+
+		static Component Place(Type type, string name, float x, float y, bool spawnsPickUp)
+		{
 			var go = new GameObject(name);
 			go.transform.position = new Vector3(x, y);
 			Level.Register(go, type != typeof(Spawner) && type != typeof(Light2D));
-			return AddComponent(go, type);
+			var c = AddComponent(go, type);
+			if (c is Spawner spawner) spawner.spawnsPickUp = spawnsPickUp;
+			return c;
 		}
 
 		/// <summary>Loads the level and calls its script's Run(level, callbacks).</summary>
@@ -64,7 +79,11 @@ namespace Host
 		static LevelAPI Load(string name, IGamePackage package, bool speedrun, bool restarted)
 		{
 			var type = FindScript(name + "_script") ?? throw new ArgumentException("no script for level " + name);
-			if (Level == null || Level.started) Level = new LevelAPI();
+			if (Level == null || Level.started) {
+				Level = new LevelAPI();
+				if (!restarted) layout.Clear();
+				foreach (var (t, n, x, y, p) in layout) Place(t, n, x, y, p);
+			}
 			Events.Clear();
 			ScriptEnvironment.IsSpeedrunning = speedrun;
 			Level.Start(name, package, restarted);
@@ -105,7 +124,8 @@ namespace Host
 		/// <summary>The player uses the first object of that name that can be used.</summary>
 		public static void Use(string name)
 		{
-			foreach (var c in Level.All.Where(go => go != null && go.name == name).SelectMany(go => go.components).ToArray()) {
+			// What a spawner handed out is taken before the spawner is walked into.
+			foreach (var c in Level.All.Where(go => go != null && go.name == name).SelectMany(go => go.components).OrderBy(c => c is Spawner).ToArray()) {
 				switch (c) {
 					case Butcher.Game.Objects.Switch s: s.Use(); break;
 					case Butcher.Game.Objects.Trigger t: t.Enter(); break;
@@ -129,18 +149,19 @@ namespace Host
 			LoadRequested();
 		}
 
-		/// <summary>Every living actor whose name matches dies.</summary>
+		/// <summary>Every living actor whose name matches from its start dies; such lamps break.</summary>
 		public static int Kill(string pattern)
 		{
-			var regex = Pattern(pattern);
+			var regex = new Regex("^(?:" + pattern + ")");
+			foreach (var lamp in Components<Lamp>().Where(l => l.life > 0 && regex.IsMatch(l.name))) lamp.Break();
 			var victims = Components<PlatformerActor>().Where(a => !a.IsDead && regex.IsMatch(a.name)).ToList();
 			foreach (var a in victims) a.Kill();
 			LoadRequested();
 			return victims.Count;
 		}
 
-		// A string pattern is a regular expression matched from the start of the name.
-		internal static Regex Pattern(string pattern) => new Regex("^(?:" + pattern + ")");
+		// A string pattern is a regular expression that must match the whole name.
+		internal static Regex Pattern(string pattern) => new Regex("^(?:" + pattern + ")$");
 
 		internal static Component AddComponent(GameObject go, Type type)
 		{

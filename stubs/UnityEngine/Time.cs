@@ -115,22 +115,24 @@ namespace UnityEngine
 	public static class Physics
 	{
 		// The level is flat: a ray along z hits the nearest collider on the masked layers
-		// whose box holds the ray's x and y.
+		// whose box holds the ray's x and y; a dead actor takes no shot.
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask)
 		{
 			hit = default;
 			var level = Host.Game.Level;
 			if (level == null || Math.Abs(direction.z) < 1e-6f) return false;
+			float nearest = float.MaxValue;
 			foreach (var go in level.All) {
-				if (!go.activeSelf || (layerMask & (1 << go.layer)) == 0) continue;
+				if (go == null || !go.activeSelf || (layerMask & (1 << go.layer)) == 0) continue;
 				var collider = go.GetComponent<Collider>();
 				if (collider == null || !collider.Contains(origin.x, origin.y)) continue;
+				if (go.GetComponent<Butcher.Game.Actors.PlatformerActor>() is { IsDead: true }) continue;
 				float distance = (go.transform.position.z - origin.z) / direction.z;
-				if (distance < 0 || distance > maxDistance) continue;
+				if (distance < 0 || distance > maxDistance || distance >= nearest) continue;
+				nearest = distance;
 				hit.collider = collider;
-				return true;
 			}
-			return false;
+			return hit.collider != null;
 		}
 	}
 }
