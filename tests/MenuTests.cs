@@ -128,16 +128,19 @@ namespace Tests
 		[Fact]
 		public void BrowseLevelsStartsTheChosenLevel()
 		{
+			Save.currentHideout = "military";
 			Menu.Start();
 			Menu.Click("Browse levels");
 			var browser = Browser;
 			Assert.Equal(8, browser.Hideouts.Count);
 			Assert.Equal(25, browser.Hideouts.Sum(h => h.levels.Length));
-			Menu.Choose("demo2");
+			Menu.Choose("gate1");
 			Assert.Equal("difficulty_browser", Shown);
 			Menu.Click("Harder");
-			Assert.Equal("demo2", Host.Game.Level.Name);
-			Assert.Equal(Difficulty.HARDER, browser.StartedDifficulty);
+			Assert.Equal("gate1", Host.Game.Level.Name);
+			Assert.Equal("space", Save.currentHideout);
+			Assert.Contains("game started: gate1 at HARDER", Debug.Lines);
+			Assert.Contains("player placed at player", Debug.Lines);
 			Assert.False(ScriptEnvironment.IsSpeedrunning);
 		}
 
@@ -147,16 +150,27 @@ namespace Tests
 			SteamworksWrapper.Steam.IsInitialized = true;
 			Menu.Start();
 			Menu.Click("Browse levels");
-			Menu.Choose("gate1");
+			Menu.Choose("boss1");
 			Assert.Equal("leaderboard", Shown);
-			Assert.Equal("gate1", Menu.Shown.GetComponentInChildren<Leaderboard>().Level);
+			Assert.Equal("boss1", Menu.Shown.GetComponentInChildren<Leaderboard>().Level);
 			Menu.Click("Practice");
 			Assert.Equal("difficulty_browser", Shown);
 			Menu.Back();
 			Assert.Equal("leaderboard", Shown);
 			Menu.Click("Speedrun this level");
-			Assert.Equal("gate1", Host.Game.Level.Name);
 			Assert.True(ScriptEnvironment.IsSpeedrunning);
+			DieInTheMeltdown();
+			Assert.Equal("gate1", Host.Game.Level.Name);
+			Assert.False(Save.isGameCompleted);
+		}
+
+		// boss1's ending: the player dies once the core trigger has started the meltdown.
+		static void DieInTheMeltdown()
+		{
+			Assert.Equal("boss1", Host.Game.Level.Name);
+			Host.Game.Use("core-trigger");
+			Host.Game.Kill("player");
+			Host.Game.Wait(2.1f);
 		}
 
 		[Fact]
@@ -164,35 +178,43 @@ namespace Tests
 		{
 			Menu.Start();
 			Menu.Click("Browse levels");
-			Menu.Choose("h3m2");
+			Menu.Choose("boss1");
 			Menu.Click("Hard");
+			DieInTheMeltdown();
+			Assert.Equal(("mainMenu", null), (Shown, Host.Game.Level));
 			Menu.Show(new MenuData { showLevelBrowser = true });
 			Assert.Equal("levelBrowser", Shown);
-			Assert.Equal("jungle", Browser.SelectedHideout);
+			Assert.Equal("final", Browser.SelectedHideout);
 		}
 
 		[Fact]
 		public void InGameMenuSettingsBackAndResume()
 		{
 			Menu.Start();
+			Host.Game.Load("gate1");
+			var parallax = Butcher.Game.Level.LevelManager.Instance.parallax1;
 			Menu.Show(new MenuData { isInGame = true });
 			Assert.Equal("inGameMenu", Shown);
-			Assert.True(GameManager.Instance.IsPaused);
+			Host.Game.Wait(3);
+			Assert.Equal(0, parallax.Rotation);
 			Menu.Click("Settings");
 			Menu.Back();
 			Assert.Equal("inGameMenu", Shown);
 			Menu.Click("Resume");
-			Assert.False(GameManager.Instance.IsPaused);
 			Assert.Null(Menu.Shown);
+			Host.Game.Step();
+			Assert.Equal(0.1f, parallax.Rotation);
 		}
 
 		[Fact]
 		public void QuitToMenuShowsTheMainMenu()
 		{
+			Host.Game.Load("h1m1");
 			Menu.Show(new MenuData { isInGame = true });
 			Menu.Click("Quit to menu");
 			Assert.Equal(GameState.MENU, GameManager.Instance.State);
 			Assert.Equal("mainMenu", Shown);
+			Assert.Null(Host.Game.Level);
 		}
 
 		[Fact]
@@ -247,9 +269,13 @@ namespace Tests
 		[Fact]
 		public void SaveSlotsAndResetPopup()
 		{
+			Save.currentLevel = "h1m1";
 			Menu.Start();
 			Path("Save slots", "Slot 1");
 			Assert.Equal(1, SaveGame.CurrentSlot);
+			Menu.Back();
+			Assert.DoesNotContain("Continue Game", Menu.Rows());
+			Menu.Click("Save slots");
 			Save.currentLevel = "h1m1";
 			Menu.Click("Reset current");
 			Assert.Equal("save-clear-popup", Shown);

@@ -10,7 +10,8 @@ namespace Butcher.Game
 {
 	public enum GameState { MENU, MainMenu, InGame, Ending }
 
-	public enum SaveContextMode { Story, CampaignModern }
+	// SingleLevel is the stand-in's own: a level started from the level browser, which is no story.
+	public enum SaveContextMode { Story, CampaignModern, SingleLevel }
 
 	/// <summary>The story difficulties; the menu's names and boss1's name the same four.</summary>
 	public enum Difficulty
@@ -45,7 +46,11 @@ namespace Butcher.Game
 			set {
 				state = value;
 				UnityEngine.Debug.Log("game state: " + value);
-				if (value == GameState.MENU || value == GameState.MainMenu) Host.Menu.Show(null);
+				if (value != GameState.MENU && value != GameState.MainMenu) return;
+				// Going to the menu ends the running level and its pause.
+				Host.Game.EndLevel();
+				IsPaused = false;
+				Host.Menu.Show(null);
 			}
 		}
 
@@ -122,12 +127,16 @@ namespace Butcher.Game
 
 		public static int CurrentSlot { get; private set; }
 
+		// How the running game was started: the menu's story, or a level from the browser.
+		internal static SaveContextMode contextMode;
+
 		public static SaveData saveData => slots[CurrentSlot] ??= new SaveData();
 
 		internal static void Reset()
 		{
 			Array.Clear(slots);
 			CurrentSlot = 0;
+			contextMode = SaveContextMode.Story;
 		}
 
 		public static void Select(int slot)
@@ -142,7 +151,7 @@ namespace Butcher.Game
 			UnityEngine.Debug.Log("save slot " + CurrentSlot + " cleared");
 		}
 
-		public static SaveContextMode GetContextMode() => SaveContextMode.Story;
+		public static SaveContextMode GetContextMode() => contextMode;
 
 		public static string DifficultyToString(Difficulty d)
 		{

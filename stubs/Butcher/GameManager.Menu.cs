@@ -30,11 +30,13 @@ namespace Butcher.Game
 			if (!paused) SubMenu.Close();
 		}
 
-		public void StartGame(IGamePackage package, string level, long gameTime) => StartGame(package, level, gameTime, false);
+		public void StartGame(IGamePackage package, string level, long gameTime) => StartGame(package, level, gameTime, SaveContextMode.Story);
 
-		internal void StartGame(IGamePackage package, string level, long gameTime, bool speedrun)
+		// The level browser names the difficulty chosen, or starts a speedrun.
+		internal void StartGame(IGamePackage package, string level, long gameTime, SaveContextMode mode, bool speedrun = false, Difficulty? difficulty = null)
 		{
-			UnityEngine.Debug.Log("game started: " + level + (speedrun ? " (speedrun)" : ""));
+			UnityEngine.Debug.Log("game started: " + level + (difficulty is Difficulty d ? " at " + SaveGame.DifficultyToString(d) : "") + (speedrun ? " (speedrun)" : ""));
+			SaveGame.contextMode = mode;
 			var save = SaveGame.saveData;
 			save.currentLevel = level;
 			save.currentPackage = package?.Name ?? GamePackage.baseGame.Name;

@@ -107,9 +107,18 @@ namespace Host
 			}
 		}
 
-		/// <summary>One frame of game time.</summary>
+		/// <summary>Going to the menu: the running level ends.</summary>
+		internal static void EndLevel()
+		{
+			if (Level != null && Level.started) Debug.Log("level " + Level.Name + " ended");
+			Level = null;
+			request = null;
+		}
+
+		/// <summary>One frame of game time; none passes while the game is paused.</summary>
 		public static void Step()
 		{
+			if (GameManager.Instance.IsPaused) return;
 			Frame++;
 			Level?.RunFrame();
 			LoadRequested();
@@ -125,7 +134,7 @@ namespace Host
 		public static void Use(string name)
 		{
 			// What a spawner handed out is taken before the spawner is walked into.
-			foreach (var c in Level.All.Where(go => go != null && go.name == name).SelectMany(go => go.components).OrderBy(c => c is Spawner).ToArray()) {
+			foreach (var c in Running.All.Where(go => go != null && go.name == name).SelectMany(go => go.components).OrderBy(c => c is Spawner).ToArray()) {
 				switch (c) {
 					case Butcher.Game.Objects.Switch s: s.Use(); break;
 					case Butcher.Game.Objects.Trigger t: t.Enter(); break;
@@ -141,10 +150,12 @@ namespace Host
 			LoadRequested();
 		}
 
+		static LevelAPI Running => Level ?? throw new InvalidOperationException("no level is running");
+
 		/// <summary>The object of that name raises the event.</summary>
 		public static void Raise(string name, string eventName)
 		{
-			foreach (var go in Level.All.ToArray())
+			foreach (var go in Running.All.ToArray())
 				if (go != null && go.name == name && go.GetComponent<EventObject>() is EventObject e) e.Raise(eventName);
 			LoadRequested();
 		}

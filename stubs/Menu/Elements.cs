@@ -69,8 +69,6 @@ namespace Butcher.Game.UI.Menu
 		public string SelectedHideout { get; private set; }
 		public Mode CurrentMode { get; private set; }
 		public int Slide { get; private set; }
-		/// <summary>The difficulty the last level was started at from the browser.</summary>
-		public Difficulty StartedDifficulty { get; private set; }
 
 		public void AddHideout(HideoutConfig config) => hideouts.Add(config);
 
@@ -105,15 +103,21 @@ namespace Butcher.Game.UI.Menu
 
 		public void StartLevel(Difficulty difficulty, IGamePackage package, string hideout, string level)
 		{
-			StartedDifficulty = difficulty;
-			Select(hideout);
-			GameManager.Instance.StartGame(package, level, 0);
+			EnterHideout(hideout);
+			GameManager.Instance.StartGame(package, level, 0, SaveContextMode.SingleLevel, false, difficulty);
 		}
 
 		public void StartSpeedrun(string hideout, string level)
 		{
+			EnterHideout(hideout);
+			GameManager.Instance.StartGame(GamePackage.baseGame, level, 0, SaveContextMode.SingleLevel, true);
+		}
+
+		// The level's hideout is the one the save's player is in.
+		void EnterHideout(string hideout)
+		{
 			Select(hideout);
-			GameManager.Instance.StartGame(GamePackage.baseGame, level, 0, true);
+			SaveGame.saveData.currentHideout = hideout;
 		}
 
 		string IMenuElement.Caption => null;
@@ -155,7 +159,13 @@ namespace Butcher.Game.UI.Menu
 
 		string IMenuElement.Caption => "Slot " + slot;
 		string IMenuElement.Shown => SaveGame.CurrentSlot == slot ? "(current)" : null;
-		Action IMenuElement.Click => () => SaveGame.Select(slot);
+		// The menu is built again for the slot chosen, and the player stays on the save slots.
+		Action IMenuElement.Click => () => {
+			var slots = SubMenu.shown;
+			SaveGame.Select(slot);
+			GameManager.Instance.ReloadMenu();
+			slots.Activate();
+		};
 	}
 
 	/// <summary>A preview with pages; the menu shows the page of the selected choice.</summary>
