@@ -67,8 +67,6 @@ namespace Butcher.Game.UI.Menu
 		public event Action<IGamePackage, string, string, bool> onLevelChoose;
 		public IReadOnlyList<HideoutConfig> Hideouts => hideouts;
 		public string SelectedHideout { get; private set; }
-		public Mode CurrentMode { get; private set; }
-		public int Slide { get; private set; }
 
 		public void AddHideout(HideoutConfig config) => hideouts.Add(config);
 
@@ -83,10 +81,10 @@ namespace Butcher.Game.UI.Menu
 			if (hideouts.Any(h => h.hideoutName == hideout)) SelectedHideout = hideout;
 		}
 
-		public void SetMode(Mode mode) => CurrentMode = mode;
+		// The browser has one mode, and without a renderer nothing slides in.
+		public void SetMode(Mode mode) { }
 
-		// The browser slides in on the selected hideout.
-		public void PrepareSlide() => Slide = Math.Max(0, hideouts.FindIndex(h => h.hideoutName == SelectedHideout));
+		public void PrepareSlide() { }
 
 		public LevelDisplayParameters GetLevelDisplayParameters(IGamePackage package, string level) =>
 			hideouts.SelectMany(h => h.levels).FirstOrDefault(l => l.levelName == level);
