@@ -66,7 +66,9 @@ public static class JoystickConfiguration {
   static IMenuActionHandler CreatePadConfigHandler(SubMenu gamepads, JoystickConfig pad) {
 
     return new MenuCallback(() => {
-      // The config submenu is rebuilt on each click so it reflects the pad's current settings.
+      // The config submenu is rebuilt on each click so it reflects the pad's current settings; the
+      // previous one is destroyed.
+      if (currentGamepadConfig != null) UnityEngine.Object.Destroy(currentGamepadConfig.gameObject);
       currentGamepadConfig = RefreshGamepadConfig(gamepads, pad);
       currentGamepadConfig.Activate();
     });

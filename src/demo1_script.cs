@@ -93,9 +93,8 @@ public class demo1_script
             (sender, data) =>
             {
                 HUD.Get("player1").SetMessage("");
-                // Assumes tutorial_trigger fired first; if the switch changes state before that,
-                // spaceCoroutine is still null here.
-                spaceCoroutine.Stop();
+                // If the switch changes state before tutorial_trigger fired, no hint wave runs yet.
+                spaceCoroutine?.Stop();
             }
         );
 

@@ -32,7 +32,7 @@ public class entrance_script {
       this.level = level;
       this.callbacks = callbacks;
 
-      SaveGame.saveData.currentHideout = "space_station";
+      SaveGame.saveData.currentHideout = "space";
 
       level.Music.Play("levels/entrance");
 

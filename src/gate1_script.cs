@@ -145,7 +145,7 @@ public class gate1_script
                 (sender, data) =>
                 {
                     HUD.Get("player1").SetMessage("");
-                    spaceCoroutine.Stop();
+                    spaceCoroutine?.Stop();
                 }
             );
         }

@@ -338,6 +338,7 @@ public class h1m2_script {
     IEnumerator flame_wave() {
         while (true) {
             while (!c2_flames_switch.State.IsON()) yield return false;
+            c2_flames_switch.IsActive = false;
             yield return level.WaitSec(4f);
             c2_flames_switch.UpdateSignal(0);
             c2_flames_switch.IsActive = true;

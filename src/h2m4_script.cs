@@ -361,11 +361,11 @@ public class h2m4_script
         yield return level.SpawnAllTimed(press_room_guards, 1f);
 
         yield return level.WaitForWaveKills(0.9f);
-        // Stops the press loop after its current cycle, at most 1.8 s later. The 1 s wait plus the
-        // opens below leave all four presses open.
+        // Stops the press loop after its current cycle, at most 1.8 s later. The 1.8 s wait lets
+        // that cycle end, so the opens below leave all four presses open.
         press_room_active = false;
 
-        yield return level.WaitSec(1f);
+        yield return level.WaitSec(1.8f);
 
 
         press1.Open();

@@ -283,6 +283,7 @@ public class h4m2_script {
 				// Re-arms bulldozer_trigger so the bulldozer sequence can play again after a
 				// reset.
 				bulldozer_trigger.Activate();
+				bulldozer_finished = false;
 				level.RunWave("reset_switches", reset_switches());
 				// Stops are cleared before and after the close so the elevator returns to stop0
 				// and keeps no queued stops for the next bulldozer_wave.
@@ -387,8 +388,8 @@ public class h4m2_script {
 		bulldozer_elevator.Open();
 		yield return level.WaitSec(3f);
 		// Polls every 0.5 s until bulldozer_wave has run its full 9.5 s, so the second Open waits
-		// for the bulldozer to finish. bulldozer_finished is never cleared, so after a reset this
-		// loop ends at once.
+		// for the bulldozer to finish. A reset clears bulldozer_finished, so the next run waits
+		// again.
 		while(!bulldozer_finished) {
 			yield return level.WaitSec(0.5f);
 		}

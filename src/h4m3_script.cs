@@ -98,10 +98,11 @@ public class h4m3_script
         lava1_trapdoor = level.objects.Find<Door>("lava1_trapdoor");
         lava2_trapdoor = level.objects.Find<Door>("lava2_trapdoor");
         lava_start_switch = level.objects.Find<Switch>("lava_start_switch");
-        // Starting the sequence opens exit_door1 and runs the waves; if the switch fires again,
-        // the wave is run again and the next exit door opens.
+        // Starting the sequence opens exit_door1 and runs the waves; the switch is then locked, so
+        // the sequence runs once.
         lava_start_switch.OnEvent ("change_state", (owner, data)=> 
         {
+	    lava_start_switch.IsActive = false;
 	    lava_sequence_started = true;
 	    open_exit_door();
 	    level.RunWave("enemy_waves", enemy_waves());

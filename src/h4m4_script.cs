@@ -292,7 +292,7 @@ public class h4m4_script {
         Events.OnEvent(teleport, "teleport_player_kill", delegate (EventObject owner, object data)
         {
             for (int i=0; i < elevator_trapdoor3.Length; i++) {
-                UnityEngine.Object.Destroy(elevator_trapdoor3[i]);
+                UnityEngine.Object.Destroy(elevator_trapdoor3[i].gameObject);
             }
 
             volcano_eruption.SpawnNow();

@@ -72,6 +72,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void IronworksTwoFlameSwitchStaysLockedOnForFourSeconds()
+		{
+			var level = Host.Game.Load("h1m2");
+			var trap = level.objects.Find<FlameTrap>("flame_trap1");
+			Host.Game.Use("c2_flames_switch");
+			Host.Game.Wait(1);
+			Host.Game.Use("c2_flames_switch");
+			Assert.True(trap.IsBurning);
+			Assert.False(Door(level, "c2_door2").IsOpen);
+			Host.Game.Wait(3.1f);
+			Assert.False(trap.IsBurning);
+			Assert.True(Door(level, "c2_door2").IsOpen);
+			Assert.True(level.objects.Find<Switch>("c2_flames_switch").IsActive);
+		}
+
+		[Fact]
 		public void IronworksThreeFlameSwitchRunsTheArenaAndOpensTheExitsInTurn()
 		{
 			var traps = new[] { Add<FlameTrap>("c2_flame_trap"), Add<FlameTrap>("c2_flame_trap") };
@@ -310,6 +326,25 @@ namespace Tests
 			Assert.True(presses.All(p => p.IsOpen));
 			Host.Game.Wait(3);
 			Assert.True(presses.All(p => p.IsOpen));
+		}
+
+		[Fact]
+		public void MilitaryFourPressRoomArenaEndsWithEveryPressOpen()
+		{
+			Add<Spawner>("press_room_guard");
+			var level = Host.Game.Load("h2m4");
+			Host.Game.Use("press_room_switch");
+			Host.Game.Wait(1);
+			Assert.Equal(1, Host.Game.Kill("press_room_guard"));
+			Host.Game.Wait(4);
+			Assert.Equal(1, Host.Game.Kill("press_room_guard"));
+			Host.Game.Wait(4);
+			// The last round is cleared just after a press cycle (1.8 s from the level's start) begins.
+			while (level.LevelFrames % 108 != 1) Host.Game.Step();
+			Assert.Equal(2, Host.Game.Kill("press_room_guard"));
+			Host.Game.Wait(3);
+			Assert.False(level.InArena);
+			Assert.True(new[] { "press1", "press2", "press3", "press4", "press_room_door" }.All(d => Door(level, d).IsOpen));
 		}
 
 		[Fact]

@@ -215,6 +215,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void VolcanoBulldozerElevatorWaitsForTheBulldozerAgainAfterAReset()
+		{
+			for (int i = 0; i <= 2; i++) Add<Spawner>("elevator_stop" + i, 0, 100 * i);
+			Host.Game.Load("h4m2");
+			var elevator = Find<Door>("bulldozer_elevator");
+			Host.Game.Use("garbage_trigger1");
+			Host.Game.Use("bulldozer_trigger");
+			Host.Game.Wait(11);
+			Host.Game.Use("reset_trigger");
+			Assert.Equal(new Vector3(0, 0), elevator.transform.position);
+			Host.Game.Wait(0.5f);
+			Host.Game.Use("bulldozer_trigger");
+			Host.Game.Wait(1.1f);
+			foreach (var s in new[] { "switch_b", "switch_c", "switch_a" }) Host.Game.Use(s);
+			Assert.Equal(0, elevator.Stop);
+			Host.Game.Wait(3.5f);
+			Assert.Equal(0, elevator.Stop);
+			Host.Game.Wait(7);
+			Assert.Equal(1, elevator.Stop);
+		}
+
+		[Fact]
 		public void VolcanoLavaArenaFloodsThePoolsAndOpensTheLastExit()
 		{
 			foreach (var name in new[] { "bait_guard", "w1_guard", "w2_guard", "w3_guard", "w4_guard", "w5_guard", "mechwarrior1" })
@@ -225,6 +247,9 @@ namespace Tests
 			Host.Game.Use("lava_start_switch");
 			Assert.True(IsOpen("exit_door1"));
 			Assert.True(level.InArena);
+			// Locked once the sequence runs: a second flip opens no further exit.
+			Host.Game.Use("lava_start_switch");
+			Assert.False(IsOpen("exit_door2"));
 			Host.Game.Use("flamer_trigger");
 			Host.Game.Wait(0.5f);
 			Assert.True(Find<FlameTrap>("flamer").IsBurning);

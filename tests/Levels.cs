@@ -115,12 +115,17 @@ namespace Tests
 			Add<Spawner>("vulture_cage1");
 			Add<Spawner>("new_vulture_init_point", 50, 60);
 			var level = Host.Game.Load("entrance");
-			Assert.Equal("space_station", SaveGame.saveData.currentHideout);
+			Assert.Equal("space", SaveGame.saveData.currentHideout);
 			Host.Game.Use("cage_switch");
 			Assert.Equal(new Vector2(50, 60), level.objects.Find<VultureController>("vulture_cage1").initPoint);
 			Assert.True(level.objects.Find<Door>("cage_door2").IsOpen);
 			Host.Game.Use("level_completed");
 			Assert.Equal("gate1", SaveGame.saveData.currentLevel);
+			// Gate1 takes it as a fresh start: the elevator before the tutorial trigger, then its hint.
+			Assert.Equal("gate1", Host.Game.Level.Name);
+			Host.Game.Use("first_switch1");
+			Host.Game.Use("tutorial_trigger");
+			Assert.StartsWith("PRESS ", HUD.Get("player1").Message);
 		}
 
 		[Fact]
@@ -196,6 +201,8 @@ namespace Tests
 			Host.Game.Wait(3.2f);
 			Assert.Equal(new Vector3(30, 40), level.player.transform.position);
 			Assert.True(level.forceNonGateLevelEnding);
+			// The switch before the tutorial trigger stops no hint yet.
+			Host.Game.Raise("tutorial_switch", "change_state");
 			Host.Game.Raise("tutorial_trigger", "change_state");
 			Assert.StartsWith("PRESS ", HUD.Get("player1").Message);
 			Host.Game.Raise("tutorial_switch", "change_state");
