@@ -26,9 +26,7 @@ namespace Butcher.Game.Level.ScriptEnvironment
 	/// <summary>A named routine of the level; RunWave gives it.</summary>
 	public sealed class Wave : Coroutine
 	{
-		internal readonly string name;
-
-		internal Wave(IEnumerator routine, string name) : base(routine, "wave " + name) { this.name = name; }
+		internal Wave(IEnumerator routine, string name) : base(routine, "wave " + name) { }
 
 		public void Stop() => End();
 	}
