@@ -10,7 +10,7 @@ using Menu = Host.Menu;
 
 namespace Tests
 {
-	/// <summary>The menu (issue 6), built and used through menu_script's own handlers as the host joins them.</summary>
+	/// <summary>The menu, built and used through menu_script's own handlers as the host joins them.</summary>
 	[Collection("host")]
 	public class MenuTests : HostTest
 	{
