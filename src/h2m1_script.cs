@@ -9,8 +9,6 @@ using Butcher.Game.Player;
 using Butcher.Game.Objects;
 using UnityShared.Common;
 
-using LA = Butcher.Game.Level.ScriptEnvironment.LevelAPI;
-
 public class h2m1_script
 {
     LevelAPI level;
@@ -62,12 +60,12 @@ public class h2m1_script
     /// The new instance is not stored anywhere. It stays reachable through the delegates it
     /// registers on the callbacks and the level objects.
     /// </summary>
-    public static void Run(LA level, ScriptCallbacks callbacks)
+    public static void Run(LevelAPI level, ScriptCallbacks callbacks)
     {
         new h2m1_script(level, callbacks);
     }
 
-	public h2m1_script(LA level, ScriptCallbacks callbacks)
+	public h2m1_script(LevelAPI level, ScriptCallbacks callbacks)
 	{
         this.level = level;
         this.callbacks = callbacks;
@@ -75,7 +73,7 @@ public class h2m1_script
         level.Music.Play("levels/hideouts/old_military_base");
 
         // Speedruns may skip the pickups for these weapons, so they are handed out at the start.
-        if (LA.IsSpeedrunning)
+        if (ScriptEnvironment.IsSpeedrunning)
         {
             level.player.GiveWeapon(Butcher.Game.WeaponName.launcher);
             level.player.GiveWeapon(Butcher.Game.WeaponName.slavedriver);

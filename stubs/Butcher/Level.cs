@@ -31,7 +31,7 @@ namespace Butcher.Game.Level.ScriptEnvironment
 		public void Stop() => End();
 	}
 
-	public class LevelAPI : ScriptEnvironment
+	public class LevelAPI
 	{
 		internal readonly List<GameObject> All = new List<GameObject>();
 		readonly HashSet<string> namesMade = new HashSet<string>();
