@@ -1,7 +1,6 @@
 using UnityEngine;
 using Butcher.CSharpAPI;
 using Butcher.Game.Level.ScriptEnvironment;
-using GameCall = Butcher.Game.Level.ScriptEnvironment.ScriptCallbacks;
 using Butcher.Game;
 using System.Collections;
 using GameObjects = Butcher.Game.Objects;
@@ -11,7 +10,7 @@ using Butcher.Core;
 
 public class h5m2_script {
 	private LevelAPI level;
-	private GameCall callbacks;
+	private ScriptCallbacks callbacks;
 
 	// switches
 	private GameObjects.Switch central_switch;
@@ -42,11 +41,11 @@ public class h5m2_script {
 	private GameObjects.Trigger secret_trigger;
 	private GameObjects.Trigger secret_trigger2;
 	
-	public static void Run(LevelAPI level, GameCall callbacks) {
+	public static void Run(LevelAPI level, ScriptCallbacks callbacks) {
 		new h5m2_script(level, callbacks);
 	}
 
-	public h5m2_script(LevelAPI level, GameCall callbacks) {
+	public h5m2_script(LevelAPI level, ScriptCallbacks callbacks) {
 		this.level = level;
 		this.callbacks = callbacks;
 
@@ -107,7 +106,7 @@ public class h5m2_script {
 	}
 	
 	
-	private void SetupSaws(LevelAPI level, GameCall callbacks) {
+	private void SetupSaws(LevelAPI level, ScriptCallbacks callbacks) {
 		sawspider = level.objects.Find<GameObjects.Saw>("sawspider");
 		var sawspider_start_x = sawspider.transform.position.x;
 		var sawspider_pos = sawspider.transform.position;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Butcher.CSharpAPI;
 using Butcher.Game.Level.ScriptEnvironment;
-using GameCall = Butcher.Game.Level.ScriptEnvironment.ScriptCallbacks;
 using Butcher.Game;
 using System.Collections;
 using GameObjects = Butcher.Game.Objects;
@@ -11,7 +10,7 @@ using Butcher.Core;
 
 public class h5m3_script {
 	private LevelAPI level;
-	private GameCall callbacks;
+	private ScriptCallbacks callbacks;
 
 	// appliances
 	private GameObjects.Light2D[][] light_waves;
@@ -36,11 +35,11 @@ public class h5m3_script {
 	// secret trigger
 	private GameObjects.Trigger secret_trigger;
 	
-	public static void Run(LevelAPI level, GameCall callbacks) {
+	public static void Run(LevelAPI level, ScriptCallbacks callbacks) {
 		new h5m3_script(level, callbacks);
 	}
 
-	public h5m3_script(LevelAPI level, GameCall callbacks) {
+	public h5m3_script(LevelAPI level, ScriptCallbacks callbacks) {
 		this.level = level;
 		this.callbacks = callbacks;
 
