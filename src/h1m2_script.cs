@@ -244,14 +244,14 @@ public class h1m2_script {
     IEnumerator worker_schedule() {
         while(true){
             yield return worker1.WalkToPosition(c0_smelter2_switch.transform.position);
-            yield return worker1.Work(CharacterDirection.LEFT);
+            yield return worker1.Work(CharacterDirection.Left);
             c0_smelter2_switch.UpdateSignal(1);
             c0_smelter2_switch.IsActive = false;
 
             yield return level.WaitSec(7f);
 
             yield return worker1.WalkToPosition(c0_smelter1_switch.transform.position);
-            yield return worker1.Work(CharacterDirection.RIGHT);
+            yield return worker1.Work(CharacterDirection.Right);
             c0_smelter1_switch.UpdateSignal(1);
             c0_smelter1_switch.IsActive = false;
 

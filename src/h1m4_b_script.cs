@@ -290,7 +290,7 @@ public class h1m4_b_script
     /// </summary>
     IEnumerator bulldozer4_wave()
     {
-        bulldozer4_worker.Work(CharacterDirection.left);
+        bulldozer4_worker.Work(CharacterDirection.Left);
         bulldozer_alarm.UpdateSignal(1);
 
         yield return level.WaitSec(1);

@@ -663,7 +663,7 @@ public class h1m4_script
         // Order matters. The worker and alarm start first, bulldozers open after 1 s and close
         // after 2 s more, and after 1 s more elevator2 gets its speed back and drops to its second
         // stop. The whole sequence takes about 4 s.
-        bulldozer4_worker.Work(CharacterDirection.left);
+        bulldozer4_worker.Work(CharacterDirection.Left);
         bulldozer_alarm.UpdateSignal(1);
         yield return level.WaitSec(1f);
         for (int i = 0; i <= bulldozer4.Length - 1; i++)

@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Butcher.Game.Actors
 {
-	public enum CharacterDirection { Left, Right, LEFT = Left, RIGHT = Right, left = Left }
+	public enum CharacterDirection { Left, Right }
 
 	public class Weapon
 	{
