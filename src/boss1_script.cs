@@ -389,10 +389,10 @@ public class boss1_script
 			SaveGame.saveData.isGameCompleted = true;
 			switch (SaveGame.saveData.storyDifficulty)
 			{
-				case Difficulty.Normal: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game"); break;
-				case Difficulty.Hard: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game_harder"); break;
-				case Difficulty.Hardest: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game_hardest"); break;
-				case Difficulty.Impossible: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game_impossible"); break;
+				case Difficulty.HARD: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game"); break;
+				case Difficulty.HARDER: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game_harder"); break;
+				case Difficulty.THE_HARDEST: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game_hardest"); break;
+				case Difficulty.IMPOSSIBLE: SteamworksWrapper.Steam.UserStats.UnlockAchievement("win_game_impossible"); break;
 			}
 
 			// Speedrun times are in milliseconds: 90, 60 and 45 minutes, and a faster run unlocks

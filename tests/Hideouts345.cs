@@ -424,7 +424,7 @@ namespace Tests
 			Add<Spawner>("w2_boss_helper", 30);
 			Add<Light2D>("w1_light");
 			Add<Light2D>("w2_light");
-			SaveGame.saveData.storyDifficulty = Difficulty.Hardest;
+			SaveGame.saveData.storyDifficulty = Difficulty.THE_HARDEST;
 			Host.Game.Load("boss1");
 			Host.Game.Kill("player");
 			var level = Host.Game.Level;

@@ -13,12 +13,8 @@ namespace Butcher.Game
 	// SingleLevel is the stand-in's own: a level started from the level browser, which is no story.
 	public enum SaveContextMode { Story, CampaignModern, SingleLevel }
 
-	/// <summary>The story difficulties; the menu's names and boss1's name the same four.</summary>
-	public enum Difficulty
-	{
-		CASUAL, HARD, HARDER, THE_HARDEST, IMPOSSIBLE,
-		Normal = HARD, Hard = HARDER, Hardest = THE_HARDEST, Impossible = IMPOSSIBLE,
-	}
+	/// <summary>The story difficulties.</summary>
+	public enum Difficulty { CASUAL, HARD, HARDER, THE_HARDEST, IMPOSSIBLE }
 
 	/// <summary>Every weapon the scripts hand out; spellings of one weapon are one value.</summary>
 	public enum WeaponName
