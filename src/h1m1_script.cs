@@ -71,7 +71,7 @@ public class h1m1_script {
         
         // Cheat
         if (ScriptEnvironment.IsSpeedrunning) {
-            level.player.GiveWeapon(WeaponName.SHOTGUN);
+            level.player.GiveWeapon(WeaponName.Shotgun);
             level.player.GiveWeapon(WeaponName.FLAME_GUN);
         }
         

@@ -93,7 +93,7 @@ public class h1m2_script {
         level.Music.Play("levels/hideouts/ironworks_facility");
         
         if (ScriptEnvironment.IsSpeedrunning) {
-            level.player.GiveWeapon(WeaponName.SHOTGUN);
+            level.player.GiveWeapon(WeaponName.Shotgun);
             level.player.GiveWeapon(WeaponName.FLAME_GUN);
         }
         

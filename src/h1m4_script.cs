@@ -143,9 +143,9 @@ public class h1m4_script
 		// Speedrun mode hands out the sniper, rifle and crossbow at the start of the level.
 		if(ScriptEnvironment.IsSpeedrunning)
 		{
-			level.player.GiveWeapon(WeaponName.sniper);
-			level.player.GiveWeapon(WeaponName.rifle);
-			level.player.GiveWeapon(WeaponName.crossbow);
+			level.player.GiveWeapon(WeaponName.Sniper);
+			level.player.GiveWeapon(WeaponName.Rifle);
+			level.player.GiveWeapon(WeaponName.Crossbow);
 		}
 
         guards = level.spawners.FindAll("guard");

@@ -75,9 +75,9 @@ public class h2m1_script
         // Speedruns may skip the pickups for these weapons, so they are handed out at the start.
         if (ScriptEnvironment.IsSpeedrunning)
         {
-            level.player.GiveWeapon(Butcher.Game.WeaponName.launcher);
-            level.player.GiveWeapon(Butcher.Game.WeaponName.slavedriver);
-            level.player.GiveWeapon(Butcher.Game.WeaponName.daggers);
+            level.player.GiveWeapon(Butcher.Game.WeaponName.Launcher);
+            level.player.GiveWeapon(Butcher.Game.WeaponName.Slavedriver);
+            level.player.GiveWeapon(Butcher.Game.WeaponName.Daggers);
         }
 
         // ELEVATOR 1

@@ -71,7 +71,7 @@ public class h3m4_script
             level.player.GiveWeapon(WeaponName.Pistol);
             level.player.GiveWeapon(WeaponName.Shotgun);
             level.player.GiveWeapon(WeaponName.Rifle);
-            level.player.GiveWeapon(WeaponName.Chaingun);
+            level.player.GiveWeapon(WeaponName.ChainGun);
         }
 
         // Cages

@@ -103,7 +103,7 @@ public class h4m2_script {
 			level.player.GiveWeapon(WeaponName.Shotgun1);
 			level.player.GiveWeapon(WeaponName.Shotgun2);
 			level.player.GiveWeapon(WeaponName.Railgun);
-			level.player.GiveWeapon(WeaponName.Chaingun);
+			level.player.GiveWeapon(WeaponName.ChainGun);
 		}
 		
 		door1 = level.objects.Find<Door>("door1");

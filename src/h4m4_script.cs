@@ -115,11 +115,11 @@ public class h4m4_script {
 
         // Speedruns skip weapon pickups, so the full set is given up front.
         if (ScriptEnvironment.IsSpeedrunning) {
-            level.player.GiveWeapon(WeaponName.katana);
-            level.player.GiveWeapon(WeaponName.revolver);
-            level.player.GiveWeapon(WeaponName.rifle);
-            level.player.GiveWeapon(WeaponName.shotgun);
-            level.player.GiveWeapon(WeaponName.nade_launcher);
+            level.player.GiveWeapon(WeaponName.Katana);
+            level.player.GiveWeapon(WeaponName.Revolver);
+            level.player.GiveWeapon(WeaponName.Rifle);
+            level.player.GiveWeapon(WeaponName.Shotgun);
+            level.player.GiveWeapon(WeaponName.NadeLauncher);
        }
         lava_door1 = level.objects.Find<Door>("lava_door1");
         lava_door2 = level.objects.Find<Door>("lava_door2");

@@ -55,7 +55,7 @@ public class h5m2_script {
 		if (ScriptEnvironment.IsSpeedrunning) {
 			level.player.GiveWeapon(WeaponName.ACIDGUN);
 			level.player.GiveWeapon(WeaponName.FIREGUN);
-			level.player.GiveWeapon(WeaponName.SHOTGUN);
+			level.player.GiveWeapon(WeaponName.Shotgun);
 			level.player.GiveWeapon(WeaponName.AK47);
 			level.player.GiveWeapon(WeaponName.RPG);
 			level.player.GiveWeapon(WeaponName.PLASMAGUN);

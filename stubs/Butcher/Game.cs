@@ -16,7 +16,7 @@ namespace Butcher.Game
 	/// <summary>The story difficulties.</summary>
 	public enum Difficulty { CASUAL, HARD, HARDER, THE_HARDEST, IMPOSSIBLE }
 
-	/// <summary>Every weapon the scripts hand out; spellings of one weapon are one value.</summary>
+	/// <summary>Every weapon the scripts hand out.</summary>
 	public enum WeaponName
 	{
 		ACIDGUN, AK, AK47, Bazooka, Boostcore, Cane, CeaselessSZ, Cgun, ChainGun, ColdGun, Combatgun,
@@ -25,9 +25,6 @@ namespace Butcher.Game
 		ON_SWITCH, PLASMAGUN, Peacemaker, Pistol, Pistol_2, Powerfist, PulseGun, Punch, PyronesGun, RPG,
 		Railgun, Revolver, Rifle, RocketLauncher, Shotgun, Shotgun1, Shotgun2, Slavedriver, Sniper,
 		Stompbox, UIanjium, Uzi,
-		Chaingun = ChainGun, SHOTGUN = Shotgun, shotgun = Shotgun, rifle = Rifle, katana = Katana,
-		crossbow = Crossbow, daggers = Daggers, launcher = Launcher, nade_launcher = NadeLauncher,
-		revolver = Revolver, slavedriver = Slavedriver, sniper = Sniper,
 	}
 
 	public partial class GameManager
