@@ -179,7 +179,7 @@ public class h4m3_script
         mechwarrior1 = level.spawners.FindAll("mechwarrior1");
         // The mechs are spawned when the level loads, but the arena only waits for them to die at
         // the end of enemy_waves.
-        level.SpawnAll(mechwarrior1);
+        level.SpawnAllNow(mechwarrior1);
 
         // Runs once per update: a flowing pool rises by 0.1 units and 0.2 Height per update up to
         // Height 152; a stopped pool sinks at the same rate down to 24. Height changes twice as

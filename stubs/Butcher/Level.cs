@@ -155,8 +155,6 @@ namespace Butcher.Game.Level.ScriptEnvironment
 			foreach (var s in list) s.Spawn();
 		}
 
-		public void SpawnAll(Spawner[] list) => SpawnAllNow(list);
-
 		/// <summary>Spawns them in order, interval seconds apart; starts at once.</summary>
 		public Coroutine SpawnAllTimed(Spawner[] list, float interval) => StartCoroutine(SpawnTimed(list, interval), "SpawnAllTimed");
 
