@@ -26,7 +26,7 @@ public class _checkpoint_example_1_script {
 		level.TotalSecrets = 3;
 		
 		// OnceEvent keeps this trigger from resolving more than one secret.
-		Events.OnceEvent(level.objects.Find<Trigger>("secret_trigger") as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnceEvent(level.objects.Find<Trigger>("secret_trigger"), "change_state", delegate(EventObject owner, object data) {
 			level.ResolveSecret();
 		});
 	}

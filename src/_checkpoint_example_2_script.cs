@@ -22,7 +22,7 @@ public class _checkpoint_example_2_script {
 		this.callbacks = callbacks;
 		
 		// OnceEvent fires a single time, so the secret cannot be resolved twice from this trigger.
-		Events.OnceEvent(level.objects.Find<Trigger>("secret_trigger") as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnceEvent(level.objects.Find<Trigger>("secret_trigger"), "change_state", delegate(EventObject owner, object data) {
 			level.ResolveSecret();
 		});
 	}

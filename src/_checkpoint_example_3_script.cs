@@ -22,7 +22,7 @@ public class _checkpoint_example_3_script {
 		
 		// OnceEvent fires a single time, so re-entering the trigger resolves this secret only
 		// once.
-		Events.OnceEvent(level.objects.Find<Trigger>("secret_trigger") as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnceEvent(level.objects.Find<Trigger>("secret_trigger"), "change_state", delegate(EventObject owner, object data) {
 			level.ResolveSecret();
 		});
 	}

@@ -43,17 +43,17 @@ public class big_enemies_test_arena_script {
 		// spawners.
 		rewards_wave2 = level.spawners.FindAll(Utils.Regex(@"reward(?:2){0,1}$", "i"));
 
-		Events.OnEvent(level.objects.Find<Trigger>("suspense_trigger") as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnEvent(level.objects.Find<Trigger>("suspense_trigger"), "change_state", delegate(EventObject owner, object data) {
 			level.Music.SetParam("action", 1);
 		});
 	
 		wave1_switch = level.objects.Find<Switch>("wave1_switch");
-		Events.OnEvent(wave1_switch as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnEvent(wave1_switch, "change_state", delegate(EventObject owner, object data) {
 			level.RunWave("wave1", mech_wave1());
 		});
 		
 		// Reaching the end of the teleport loads the next level at "gate1".
-		Events.OnEvent(level.objects.Find<Teleport>("teleport") as MonoBehaviour, "teleport_end", delegate(EventObject owner, object data) {
+		Events.OnEvent(level.objects.Find<Teleport>("teleport"), "teleport_end", delegate(EventObject owner, object data) {
 			level.NextLevel("gate1");
 		});
 	}

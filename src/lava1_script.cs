@@ -52,14 +52,14 @@ public class lava1_script {
 		spawned_platform = level.objects.FindAll<Door>("platform");
 		
 		// OnEvent fires on every state change, not just the first.
-		Events.OnEvent(platform_switch as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnEvent(platform_switch, "change_state", delegate(EventObject owner, object data) {
 			level.RunWave("falling_platforms", falling_platforms_wave());
 		});
 		
 		var flame_trap_trigger = level.objects.Find<Trigger>("flame_trap_trigger");
 		
 		flame_traps = level.objects.FindAll<FlameTrap>("flame_trap1");
-		Events.OnEvent(flame_trap_trigger as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnEvent(flame_trap_trigger, "change_state", delegate(EventObject owner, object data) {
 			level.RunWave("flame_traps", flame_traps_wave());
 		});
 	}

@@ -64,7 +64,7 @@ public class test_level_script {
 		dupa.SetNextStop(new Vector2(dupa3.x, dupa3.y));
 		dupa.SetNextStop(new Vector2(dupa4.x, dupa4.y));
 		
-		Events.OnEvent(level.objects.Find("big_guy_trigger") as MonoBehaviour, "change_state", delegate(EventObject owner, object data) {
+		Events.OnEvent(level.objects.Find("big_guy_trigger"), "change_state", delegate(EventObject owner, object data) {
 			level.spawners.Find("big_guy").Spawn();
 		});
 
