@@ -304,7 +304,7 @@ public class h2m2_script
 
 			float new_pos = sawspider_pos.y;
 
-			if ((new_pos) > (turn_position2_y) - 0.01f)
+			if (new_pos > turn_position2_y - 0.01f)
 			{
 				sawspider.SawDirection = SawDirection.Right;
 				sawspider_pos.y = turn_position2_y;
@@ -326,7 +326,7 @@ public class h2m2_script
 		{
 			float new_pos = sawspider_pos.x;
 
-			if ((new_pos) < (turn_position3_x + 0.01f))
+			if (new_pos < turn_position3_x + 0.01f)
 			{
 				sawspider_pos.x = turn_position3_x;
 				sawFunc = saw4;
@@ -345,7 +345,7 @@ public class h2m2_script
 		{
 
 			float new_pos = sawspider_pos.y;
-			if ((new_pos) > (turn_position4_y - 0.01f))
+			if (new_pos > turn_position4_y - 0.01f)
 			{
 				sawspider.SawDirection = SawDirection.Left;
 				sawspider_pos.y = turn_position4_y;
@@ -384,7 +384,7 @@ public class h2m2_script
 		saw6 = () =>
 		{
 			float new_pos = sawspider_pos.y;
-			if ((new_pos) > (turn_position6_y - 0.01f))
+			if (new_pos > turn_position6_y - 0.01f)
 			{
 				sawspider_pos.y = turn_position6_y;
 				// The chase pauses again until third_floor_wave sets saw7.
@@ -404,7 +404,7 @@ public class h2m2_script
 		saw7 = () =>
 		{
 			float new_pos = sawspider_pos.y;
-			if ((new_pos) > (turn_position7.y - 0.01f))
+			if (new_pos > turn_position7.y - 0.01f)
 			{
 				sawspider_pos.y = turn_position7.y;
 				sawFunc = null;
@@ -481,8 +481,8 @@ public class h2m2_script
 	{
 		System.Array.Sort(items, delegate (T itemA, T itemB)
 		{
-			float distA = (level.player.CenterPosition - (itemA).transform.position).sqrMagnitude;
-			float distB = (level.player.CenterPosition - (itemB).transform.position).sqrMagnitude;
+			float distA = (level.player.CenterPosition - itemA.transform.position).sqrMagnitude;
+			float distB = (level.player.CenterPosition - itemB.transform.position).sqrMagnitude;
 			return distA.CompareTo(distB);
 		});
 		return items;

@@ -244,7 +244,7 @@ public class h2m3_script {
     /// One guard spawns every 1.5 seconds, in the order shuffled at setup.
     /// </summary>
     private IEnumerator ninja_wave () {
-        for (int i = 0; i <= (c0_guards_spawners.Length - 1); i++) {
+        for (int i = 0; i <= c0_guards_spawners.Length - 1; i++) {
             c0_guards_spawners[i].Spawn ();
             yield return level.WaitSec (1.5f);
         }

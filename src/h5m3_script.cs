@@ -67,7 +67,7 @@ public class h5m3_script {
 		rewards_wave1 = level.spawners.FindAll(Utils.Regex("reward$", "i"));
 		// The optional 2 matches names ending in reward or reward2, so wave two rewards include
 		// the wave one rewards.
-		rewards_wave2 = level.spawners.FindAll(Utils.Regex("reward(?:2){0,1}$", "i"));;
+		rewards_wave2 = level.spawners.FindAll(Utils.Regex("reward(?:2){0,1}$", "i"));
 		
 		wave1_switch = level.objects.Find<GameObjects.Switch>("wave1_switch");
 		Events.OnEvent(wave1_switch, "change_state", (EventObject owner, object data) => {

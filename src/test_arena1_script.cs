@@ -63,7 +63,7 @@ public class test_arena1_script
     IEnumerator mech_wave1()
     {
         level.Music.SetParam("action", 2);
-        yield return (new WaitForSeconds(0.5f));
+        yield return new WaitForSeconds(0.5f);
         level.Music.SetParam("action", 3);
         Utils.Shuffle(guards_wave1);
         yield return level.SpawnAllTimed(guards_wave1, 1.0f);
@@ -76,7 +76,7 @@ public class test_arena1_script
         yield return PlatformerActor.WaitForDeath(level.objects.FindAll(Utils.Regex("^(?:guards1|guards2)$", "i")));
         level.Music.SetParam("action", 2);
         yield return level.SpawnAllTimed(rewards_wave2, 0.1f);
-        yield return (new WaitForSeconds(0.5f));
+        yield return new WaitForSeconds(0.5f);
         level.Music.SetParam("action", 4);
         Utils.Shuffle(mechs1);
         // guards_wave1 is shuffled here but never spawned again; guards_wave2 is spawned in its
