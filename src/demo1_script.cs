@@ -128,7 +128,6 @@ public class demo1_script
     {
         var platActor = fakePlayer.gameObject.AddComponent<PlatformerActor>();
         var playerController = fakePlayer.gameObject.AddComponent<FakePlayerController>();
-        var animation = fakePlayer.GetComponent<ActorAnimation>();
         platActor.Controller = playerController;
         platActor.neverSleep = true;
     }
@@ -238,8 +237,7 @@ public class demo1_script
         HUD p1 = HUD.Get("player1");
         while(true)
         {
-            var str = "";
-            str = "USE "+GetFriendlyStickConfig()+" TO AIM";
+            var str = "USE "+GetFriendlyStickConfig()+" TO AIM";
             p1.SetMessage(str);
             yield return new WaitForSeconds(2.0f);
         }

@@ -598,11 +598,9 @@ public class h1m4_script
     /// <summary>
     /// Opens the trapdoors in pairs from the highest index down, 0.2 s apart. This assumes at least
     /// 8 doors named ninja_trapdoor, and the order depends on how FindAll orders them.
-    /// ninja_elevator is looked up but not used.
     /// </summary>
     IEnumerator ninja_wave()
     {
-        var ninja_elevator = level.objects.FindAll("ninja_elevator2");
         ninja_trapdoor[7].Open();
         ninja_trapdoor[6].Open();
         yield return level.WaitSec(0.2f);

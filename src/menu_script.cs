@@ -414,20 +414,20 @@ public static class menu_script
         SubMenu keyboard = menu.AddSubMenu("keyboard");
         keyboard.AddLabel("Keyboard & Mouse Settings:");
 
-        var walkleft = keyboard.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(ConfigIO.playerWalkLeft, "Walk Left", KeySettingMode.KEYBOARD));
-        var walkright = keyboard.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(ConfigIO.playerWalkRight, "Walk Right", KeySettingMode.KEYBOARD));
-        var jump = keyboard.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(ConfigIO.playerJump, "Jump", KeySettingMode.KEYBOARD));
-        var jumpoff = keyboard.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(ConfigIO.playerJumpOff, "Jump Off", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(ConfigIO.playerWalkLeft, "Walk Left", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(ConfigIO.playerWalkRight, "Walk Right", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(ConfigIO.playerJump, "Jump", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(ConfigIO.playerJumpOff, "Jump Off", KeySettingMode.KEYBOARD));
         keyboard.AddSeparator();
 
-        var fire = keyboard.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(ConfigIO.playerFire, "Fire", KeySettingMode.KEYBOARD));
-        var melee = keyboard.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(ConfigIO.playerMelee, "Melee", KeySettingMode.KEYBOARD));
-        var interact = keyboard.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(ConfigIO.playerInteract, "Interact", KeySettingMode.KEYBOARD));
-        var suicide = keyboard.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(ConfigIO.playerSuicide, "Self-destruction", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(ConfigIO.playerFire, "Fire", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(ConfigIO.playerMelee, "Melee", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(ConfigIO.playerInteract, "Interact", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(ConfigIO.playerSuicide, "Self-destruction", KeySettingMode.KEYBOARD));
         keyboard.AddSeparator();
 
-        var nweapon = keyboard.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(ConfigIO.playerNextWeapon, "Next Weapon", KeySettingMode.KEYBOARD));
-        var pweapon = keyboard.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(ConfigIO.playerPrevWeapon, "Prev Weapon", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(ConfigIO.playerNextWeapon, "Next Weapon", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(ConfigIO.playerPrevWeapon, "Prev Weapon", KeySettingMode.KEYBOARD));
         keyboard.AddCheckbox("Use mouse wheel", new BoolSetting(ConfigIO.wheelForWeaponChange));
         keyboard.AddSeparator();
         keyboard.AddButton("Back", "back");
@@ -464,22 +464,22 @@ public static class menu_script
         SubMenu gamepadActions = menu.AddSubMenu("gamepad-bindings-actions");
         gamepadActions.AddLabel("Interaction & Weapons:");
 
-        var fire = gamepadActions.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(ConfigIO.player1Fire, "Fire"));
-        var melee = gamepadActions.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(ConfigIO.player1Melee, "Melee"));
+        gamepadActions.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(ConfigIO.player1Fire, "Fire"));
+        gamepadActions.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(ConfigIO.player1Melee, "Melee"));
 
-        var nweapon = gamepadActions.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(ConfigIO.player1NextWeapon, "Next Weapon"));
-        var pweapon = gamepadActions.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(ConfigIO.player1PrevWeapon, "Prev Weapon"));
+        gamepadActions.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(ConfigIO.player1NextWeapon, "Next Weapon"));
+        gamepadActions.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(ConfigIO.player1PrevWeapon, "Prev Weapon"));
         gamepadActions.AddSeparator();
 
-        var interact = gamepadActions.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(ConfigIO.player1Interact, "Interact"));
-        var suicide = gamepadActions.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(ConfigIO.player1Suicide, "Self-destruction"));
+        gamepadActions.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(ConfigIO.player1Interact, "Interact"));
+        gamepadActions.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(ConfigIO.player1Suicide, "Self-destruction"));
 
         gamepadActions.AddSeparator();
 
-        var aleft = gamepadActions.AddValueSetting("Aim Left", new KeySetting<GameKeyGroup>(ConfigIO.player1AimLeft, "Aim Left"));
-        var aright = gamepadActions.AddValueSetting("Aim Right", new KeySetting<GameKeyGroup>(ConfigIO.player1AimRight, "Aim Right"));
-        var aup = gamepadActions.AddValueSetting("Aim Up", new KeySetting<GameKeyGroup>(ConfigIO.player1AimUp, "Aim Up"));
-        var adown = gamepadActions.AddValueSetting("Aim Down", new KeySetting<GameKeyGroup>(ConfigIO.player1AimDown, "Aim Down"));
+        gamepadActions.AddValueSetting("Aim Left", new KeySetting<GameKeyGroup>(ConfigIO.player1AimLeft, "Aim Left"));
+        gamepadActions.AddValueSetting("Aim Right", new KeySetting<GameKeyGroup>(ConfigIO.player1AimRight, "Aim Right"));
+        gamepadActions.AddValueSetting("Aim Up", new KeySetting<GameKeyGroup>(ConfigIO.player1AimUp, "Aim Up"));
+        gamepadActions.AddValueSetting("Aim Down", new KeySetting<GameKeyGroup>(ConfigIO.player1AimDown, "Aim Down"));
         gamepadActions.AddSeparator();
         gamepadActions.AddButton("Back", "back");
         return gamepadActions;
@@ -489,16 +489,16 @@ public static class menu_script
     {
         SubMenu gamepadMovement = menu.AddSubMenu("gamepad-bindings-movement");
         gamepadMovement.AddLabel("Movement:");
-        var walkleft = gamepadMovement.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(ConfigIO.player1WalkLeft, "Walk Left"));
-        var walkright = gamepadMovement.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(ConfigIO.player1WalkRight, "Walk Right"));
+        gamepadMovement.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(ConfigIO.player1WalkLeft, "Walk Left"));
+        gamepadMovement.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(ConfigIO.player1WalkRight, "Walk Right"));
         gamepadMovement.AddSeparator();
 
-        var jump = gamepadMovement.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(ConfigIO.player1Jump, "Jump"));
-        var jumpoff = gamepadMovement.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(ConfigIO.player1JumpOff, "Jump Off"));
+        gamepadMovement.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(ConfigIO.player1Jump, "Jump"));
+        gamepadMovement.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(ConfigIO.player1JumpOff, "Jump Off"));
 
         gamepadMovement.AddSeparator();
-        var swimup = gamepadMovement.AddValueSetting("Swim Up", new KeySetting<GameKeyGroup>(ConfigIO.player1SwimUp, "Swim Up"));
-        var swimdown = gamepadMovement.AddValueSetting("Swim Down", new KeySetting<GameKeyGroup>(ConfigIO.player1SwimDown, "Swim Down"));
+        gamepadMovement.AddValueSetting("Swim Up", new KeySetting<GameKeyGroup>(ConfigIO.player1SwimUp, "Swim Up"));
+        gamepadMovement.AddValueSetting("Swim Down", new KeySetting<GameKeyGroup>(ConfigIO.player1SwimDown, "Swim Down"));
         gamepadMovement.AddSeparator();
         gamepadMovement.AddButton("Back", "back");
         return gamepadMovement;
@@ -509,12 +509,12 @@ public static class menu_script
         SubMenu keyboardWeapons = menu.AddSubMenu("keyboard-weapons");
         keyboardWeapons.AddLabel("Weapon Keys:");
 
-        var chainsaw = keyboardWeapons.AddValueSetting("Chainsaw", new KeySetting<GameKeyGroup>(ConfigIO.playerChainsaw, "Chainsaw", KeySettingMode.KEYBOARD));
-        var shotgun = keyboardWeapons.AddValueSetting("Shotgun", new KeySetting<GameKeyGroup>(ConfigIO.playerShotgun, "Shotgun", KeySettingMode.KEYBOARD));
-        var rifle = keyboardWeapons.AddValueSetting("Assault Rifle", new KeySetting<GameKeyGroup>(ConfigIO.playerRifle, "Assault Rifle", KeySettingMode.KEYBOARD));
-        var flamethrower = keyboardWeapons.AddValueSetting("Flamethrower", new KeySetting<GameKeyGroup>(ConfigIO.playerFlamethrower, "Flamethrower", KeySettingMode.KEYBOARD));
-        var grenade = keyboardWeapons.AddValueSetting("Grenade Launcher", new KeySetting<GameKeyGroup>(ConfigIO.playerGrenadeLauncher, "Grenade Launcher", KeySettingMode.KEYBOARD));
-        var railgun = keyboardWeapons.AddValueSetting("Railgun", new KeySetting<GameKeyGroup>(ConfigIO.playerRailgun, "Railgun", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Chainsaw", new KeySetting<GameKeyGroup>(ConfigIO.playerChainsaw, "Chainsaw", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Shotgun", new KeySetting<GameKeyGroup>(ConfigIO.playerShotgun, "Shotgun", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Assault Rifle", new KeySetting<GameKeyGroup>(ConfigIO.playerRifle, "Assault Rifle", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Flamethrower", new KeySetting<GameKeyGroup>(ConfigIO.playerFlamethrower, "Flamethrower", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Grenade Launcher", new KeySetting<GameKeyGroup>(ConfigIO.playerGrenadeLauncher, "Grenade Launcher", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Railgun", new KeySetting<GameKeyGroup>(ConfigIO.playerRailgun, "Railgun", KeySettingMode.KEYBOARD));
         keyboardWeapons.AddSeparator();
         keyboardWeapons.AddButton("Back", "back");
         return keyboardWeapons;

@@ -90,12 +90,7 @@ namespace Butcher.Game.Particles
 	}
 }
 
-namespace Butcher.Game.Animations
-{
-	public class ActorAnimation : MonoBehaviour
-	{
-	}
-}
+namespace Butcher.Game.Animations { internal static class NamespaceMarker { } }
 
 namespace UnityShared.Sound
 {
