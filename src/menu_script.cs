@@ -14,7 +14,6 @@ using UnityShared.Input;
 using UnityShared.IO;
 using Butcher.UI.Menu;
 using Butcher.Game.UI.Menu;
-using ConfigIO = Butcher.Game.Config;
 
 public static class menu_script
 {
@@ -312,7 +311,7 @@ public static class menu_script
     {
         SubMenu misc = menu.AddSubMenu("misc");
         misc.AddLabel("Misc:");
-        misc.AddCheckbox("Debug Info", new BoolSetting(ConfigIO.debugInfo));
+        misc.AddCheckbox("Debug Info", new BoolSetting(Config.debugInfo));
         misc.AddSeparator();
         misc.AddButton("Back", "back");
         return misc;
@@ -322,13 +321,13 @@ public static class menu_script
     {
         SubMenu gameplay = menu.AddSubMenu("gameplay");
         gameplay.AddLabel("Gameplay:");
-        gameplay.AddCheckbox("Auto-switch weapons on pick up", new BoolSetting(ConfigIO.switchToNewWeapon));
-        gameplay.AddCheckbox("Auto-switch weapons on no ammo", new BoolSetting(ConfigIO.autoSwitchWeaponsOnNoAmmo));
+        gameplay.AddCheckbox("Auto-switch weapons on pick up", new BoolSetting(Config.switchToNewWeapon));
+        gameplay.AddCheckbox("Auto-switch weapons on no ammo", new BoolSetting(Config.autoSwitchWeaponsOnNoAmmo));
 
         gameplay.AddSeparator();
 
-        gameplay.AddCheckbox("HUD glitchy noise on hurt", new BoolSetting(ConfigIO.hurtFlash));
-        gameplay.AddCheckbox("HUD low HP warning", new BoolSetting(ConfigIO.lowHealthOverlay));
+        gameplay.AddCheckbox("HUD glitchy noise on hurt", new BoolSetting(Config.hurtFlash));
+        gameplay.AddCheckbox("HUD low HP warning", new BoolSetting(Config.lowHealthOverlay));
         gameplay.AddButton("Back", "back");
         return gameplay;
     }
@@ -338,7 +337,7 @@ public static class menu_script
         SubMenu video = menu.AddSubMenu("video");
         Resolution currentResolution = Screen.currentResolution;
         video.AddLabel("Video:");
-        video.AddCheckbox("CRT Effect", new BoolSetting(ConfigIO.crtEffect));
+        video.AddCheckbox("CRT Effect", new BoolSetting(Config.crtEffect));
 
         // The chosen resolution is only remembered here; it takes effect when Apply is pressed.
         video.AddValueSetting("Resolution", new ResolutionSetting(delegate(Resolution newRes)
@@ -347,20 +346,20 @@ public static class menu_script
         }));
 
         // Screen shrink is limited to whole steps from 0 to 4.
-        video.AddValueSetting("Screen shrink", new IntRangeSetting(ConfigIO.screenShrink, 0, 4));
-        video.AddCheckbox("Windowed", new BoolSetting(ConfigIO.windowed));
+        video.AddValueSetting("Screen shrink", new IntRangeSetting(Config.screenShrink, 0, 4));
+        video.AddCheckbox("Windowed", new BoolSetting(Config.windowed));
         video.AddButton("Apply", new MenuCallback(delegate
         {
-            ConfigIO.ApplyVideoSettings(currentResolution);
+            Config.ApplyVideoSettings(currentResolution);
         }));
 
         video.AddSeparator();
-        video.AddCheckbox("Decals (smoke, fog, rain etc.)", new BoolSetting(ConfigIO.visualDecals));
-        video.AddCheckbox("Clear blood and gibs on restart", new BoolSetting(ConfigIO.clearBloodAfterRespawn));
+        video.AddCheckbox("Decals (smoke, fog, rain etc.)", new BoolSetting(Config.visualDecals));
+        video.AddCheckbox("Clear blood and gibs on restart", new BoolSetting(Config.clearBloodAfterRespawn));
         video.AddSeparator();
         // The number given is the step size per change; contrast moves by 0.02, so 50 steps cover
         // the 0 to 1 range.
-        video.AddValueSetting("Contrast", new NormalizedSetting(ConfigIO.contrast, 0.02f));
+        video.AddValueSetting("Contrast", new NormalizedSetting(Config.contrast, 0.02f));
         video.AddButton("Back", "back");
         return video;
     }
@@ -370,8 +369,8 @@ public static class menu_script
         SubMenu audio = menu.AddSubMenu("audio");
         audio.AddLabel("Audio:");
         // A step of 0.01 gives 100 steps over the full volume range.
-        audio.AddValueSetting("Audio Volume", new NormalizedSetting(ConfigIO.audioVolume, 0.01f));
-        audio.AddValueSetting("Music Volume", new NormalizedSetting(ConfigIO.musicVolume, 0.01f));
+        audio.AddValueSetting("Audio Volume", new NormalizedSetting(Config.audioVolume, 0.01f));
+        audio.AddValueSetting("Music Volume", new NormalizedSetting(Config.musicVolume, 0.01f));
         audio.AddSeparator();
         audio.AddButton("Back", "back");
         return audio;
@@ -385,7 +384,7 @@ public static class menu_script
         SubMenu gamepad = GamepadControls(controls);
         SubMenu keyboardWeapons = KeyboardWeaponControls(controls);
         SubMenu gamepadAdvanced = JoystickConfiguration.Gamepads(controls);
-        controls.AddGamepadSetting("Input Mode", new BoolSetting(ConfigIO.gamepadMode));
+        controls.AddGamepadSetting("Input Mode", new BoolSetting(Config.gamepadMode));
         controls.AddButton("Keyboard & Mouse", new MenuCallback(delegate
             {
                 keyboardMouse.Activate();
@@ -414,21 +413,21 @@ public static class menu_script
         SubMenu keyboard = menu.AddSubMenu("keyboard");
         keyboard.AddLabel("Keyboard & Mouse Settings:");
 
-        keyboard.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(ConfigIO.playerWalkLeft, "Walk Left", KeySettingMode.KEYBOARD));
-        keyboard.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(ConfigIO.playerWalkRight, "Walk Right", KeySettingMode.KEYBOARD));
-        keyboard.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(ConfigIO.playerJump, "Jump", KeySettingMode.KEYBOARD));
-        keyboard.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(ConfigIO.playerJumpOff, "Jump Off", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(Config.playerWalkLeft, "Walk Left", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(Config.playerWalkRight, "Walk Right", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(Config.playerJump, "Jump", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(Config.playerJumpOff, "Jump Off", KeySettingMode.KEYBOARD));
         keyboard.AddSeparator();
 
-        keyboard.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(ConfigIO.playerFire, "Fire", KeySettingMode.KEYBOARD));
-        keyboard.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(ConfigIO.playerMelee, "Melee", KeySettingMode.KEYBOARD));
-        keyboard.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(ConfigIO.playerInteract, "Interact", KeySettingMode.KEYBOARD));
-        keyboard.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(ConfigIO.playerSuicide, "Self-destruction", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(Config.playerFire, "Fire", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(Config.playerMelee, "Melee", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(Config.playerInteract, "Interact", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(Config.playerSuicide, "Self-destruction", KeySettingMode.KEYBOARD));
         keyboard.AddSeparator();
 
-        keyboard.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(ConfigIO.playerNextWeapon, "Next Weapon", KeySettingMode.KEYBOARD));
-        keyboard.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(ConfigIO.playerPrevWeapon, "Prev Weapon", KeySettingMode.KEYBOARD));
-        keyboard.AddCheckbox("Use mouse wheel", new BoolSetting(ConfigIO.wheelForWeaponChange));
+        keyboard.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(Config.playerNextWeapon, "Next Weapon", KeySettingMode.KEYBOARD));
+        keyboard.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(Config.playerPrevWeapon, "Prev Weapon", KeySettingMode.KEYBOARD));
+        keyboard.AddCheckbox("Use mouse wheel", new BoolSetting(Config.wheelForWeaponChange));
         keyboard.AddSeparator();
         keyboard.AddButton("Back", "back");
         return keyboard;
@@ -440,10 +439,10 @@ public static class menu_script
         SubMenu gamepadMovement = GamepadBindingsMovement(gamepad);
         SubMenu gamepadActions = GamepadBindingsActions(gamepad);
         gamepad.AddLabel("Gamepad Settings:");
-        gamepad.AddCheckbox("Use Gamepad In Menu", new BoolSetting(ConfigIO.menuNavigateWithGamepad));
+        gamepad.AddCheckbox("Use Gamepad In Menu", new BoolSetting(Config.menuNavigateWithGamepad));
         gamepad.AddSeparator();
-        gamepad.AddValueSetting("Walking Deadzone", new NormalizedSetting(ConfigIO.player1WalkingDeadzone, 0.01f));
-        gamepad.AddValueSetting("Jumping Deadzone", new NormalizedSetting(ConfigIO.player1JumpingDeadzone, 0.01f));
+        gamepad.AddValueSetting("Walking Deadzone", new NormalizedSetting(Config.player1WalkingDeadzone, 0.01f));
+        gamepad.AddValueSetting("Jumping Deadzone", new NormalizedSetting(Config.player1JumpingDeadzone, 0.01f));
         gamepad.AddSeparator();
         gamepad.AddLabel("Configure buttons:");
         gamepad.AddButton("Movement", new MenuCallback(delegate
@@ -464,22 +463,22 @@ public static class menu_script
         SubMenu gamepadActions = menu.AddSubMenu("gamepad-bindings-actions");
         gamepadActions.AddLabel("Interaction & Weapons:");
 
-        gamepadActions.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(ConfigIO.player1Fire, "Fire"));
-        gamepadActions.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(ConfigIO.player1Melee, "Melee"));
+        gamepadActions.AddValueSetting("Fire", new KeySetting<GameKeyGroup>(Config.player1Fire, "Fire"));
+        gamepadActions.AddValueSetting("Melee", new KeySetting<GameKeyGroup>(Config.player1Melee, "Melee"));
 
-        gamepadActions.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(ConfigIO.player1NextWeapon, "Next Weapon"));
-        gamepadActions.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(ConfigIO.player1PrevWeapon, "Prev Weapon"));
+        gamepadActions.AddValueSetting("Next Weapon", new KeySetting<GameKeyGroup>(Config.player1NextWeapon, "Next Weapon"));
+        gamepadActions.AddValueSetting("Prev Weapon", new KeySetting<GameKeyGroup>(Config.player1PrevWeapon, "Prev Weapon"));
         gamepadActions.AddSeparator();
 
-        gamepadActions.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(ConfigIO.player1Interact, "Interact"));
-        gamepadActions.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(ConfigIO.player1Suicide, "Self-destruction"));
+        gamepadActions.AddValueSetting("Interact", new KeySetting<GameKeyGroup>(Config.player1Interact, "Interact"));
+        gamepadActions.AddValueSetting("Self-destruction", new KeySetting<GameKeyGroup>(Config.player1Suicide, "Self-destruction"));
 
         gamepadActions.AddSeparator();
 
-        gamepadActions.AddValueSetting("Aim Left", new KeySetting<GameKeyGroup>(ConfigIO.player1AimLeft, "Aim Left"));
-        gamepadActions.AddValueSetting("Aim Right", new KeySetting<GameKeyGroup>(ConfigIO.player1AimRight, "Aim Right"));
-        gamepadActions.AddValueSetting("Aim Up", new KeySetting<GameKeyGroup>(ConfigIO.player1AimUp, "Aim Up"));
-        gamepadActions.AddValueSetting("Aim Down", new KeySetting<GameKeyGroup>(ConfigIO.player1AimDown, "Aim Down"));
+        gamepadActions.AddValueSetting("Aim Left", new KeySetting<GameKeyGroup>(Config.player1AimLeft, "Aim Left"));
+        gamepadActions.AddValueSetting("Aim Right", new KeySetting<GameKeyGroup>(Config.player1AimRight, "Aim Right"));
+        gamepadActions.AddValueSetting("Aim Up", new KeySetting<GameKeyGroup>(Config.player1AimUp, "Aim Up"));
+        gamepadActions.AddValueSetting("Aim Down", new KeySetting<GameKeyGroup>(Config.player1AimDown, "Aim Down"));
         gamepadActions.AddSeparator();
         gamepadActions.AddButton("Back", "back");
         return gamepadActions;
@@ -489,16 +488,16 @@ public static class menu_script
     {
         SubMenu gamepadMovement = menu.AddSubMenu("gamepad-bindings-movement");
         gamepadMovement.AddLabel("Movement:");
-        gamepadMovement.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(ConfigIO.player1WalkLeft, "Walk Left"));
-        gamepadMovement.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(ConfigIO.player1WalkRight, "Walk Right"));
+        gamepadMovement.AddValueSetting("Walk Left", new KeySetting<GameKeyGroup>(Config.player1WalkLeft, "Walk Left"));
+        gamepadMovement.AddValueSetting("Walk Right", new KeySetting<GameKeyGroup>(Config.player1WalkRight, "Walk Right"));
         gamepadMovement.AddSeparator();
 
-        gamepadMovement.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(ConfigIO.player1Jump, "Jump"));
-        gamepadMovement.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(ConfigIO.player1JumpOff, "Jump Off"));
+        gamepadMovement.AddValueSetting("Jump", new KeySetting<GameKeyGroup>(Config.player1Jump, "Jump"));
+        gamepadMovement.AddValueSetting("Jump Off", new KeySetting<GameKeyGroup>(Config.player1JumpOff, "Jump Off"));
 
         gamepadMovement.AddSeparator();
-        gamepadMovement.AddValueSetting("Swim Up", new KeySetting<GameKeyGroup>(ConfigIO.player1SwimUp, "Swim Up"));
-        gamepadMovement.AddValueSetting("Swim Down", new KeySetting<GameKeyGroup>(ConfigIO.player1SwimDown, "Swim Down"));
+        gamepadMovement.AddValueSetting("Swim Up", new KeySetting<GameKeyGroup>(Config.player1SwimUp, "Swim Up"));
+        gamepadMovement.AddValueSetting("Swim Down", new KeySetting<GameKeyGroup>(Config.player1SwimDown, "Swim Down"));
         gamepadMovement.AddSeparator();
         gamepadMovement.AddButton("Back", "back");
         return gamepadMovement;
@@ -509,12 +508,12 @@ public static class menu_script
         SubMenu keyboardWeapons = menu.AddSubMenu("keyboard-weapons");
         keyboardWeapons.AddLabel("Weapon Keys:");
 
-        keyboardWeapons.AddValueSetting("Chainsaw", new KeySetting<GameKeyGroup>(ConfigIO.playerChainsaw, "Chainsaw", KeySettingMode.KEYBOARD));
-        keyboardWeapons.AddValueSetting("Shotgun", new KeySetting<GameKeyGroup>(ConfigIO.playerShotgun, "Shotgun", KeySettingMode.KEYBOARD));
-        keyboardWeapons.AddValueSetting("Assault Rifle", new KeySetting<GameKeyGroup>(ConfigIO.playerRifle, "Assault Rifle", KeySettingMode.KEYBOARD));
-        keyboardWeapons.AddValueSetting("Flamethrower", new KeySetting<GameKeyGroup>(ConfigIO.playerFlamethrower, "Flamethrower", KeySettingMode.KEYBOARD));
-        keyboardWeapons.AddValueSetting("Grenade Launcher", new KeySetting<GameKeyGroup>(ConfigIO.playerGrenadeLauncher, "Grenade Launcher", KeySettingMode.KEYBOARD));
-        keyboardWeapons.AddValueSetting("Railgun", new KeySetting<GameKeyGroup>(ConfigIO.playerRailgun, "Railgun", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Chainsaw", new KeySetting<GameKeyGroup>(Config.playerChainsaw, "Chainsaw", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Shotgun", new KeySetting<GameKeyGroup>(Config.playerShotgun, "Shotgun", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Assault Rifle", new KeySetting<GameKeyGroup>(Config.playerRifle, "Assault Rifle", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Flamethrower", new KeySetting<GameKeyGroup>(Config.playerFlamethrower, "Flamethrower", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Grenade Launcher", new KeySetting<GameKeyGroup>(Config.playerGrenadeLauncher, "Grenade Launcher", KeySettingMode.KEYBOARD));
+        keyboardWeapons.AddValueSetting("Railgun", new KeySetting<GameKeyGroup>(Config.playerRailgun, "Railgun", KeySettingMode.KEYBOARD));
         keyboardWeapons.AddSeparator();
         keyboardWeapons.AddButton("Back", "back");
         return keyboardWeapons;
@@ -560,7 +559,7 @@ public static class menu_script
     {
         // In gamepad mode the keyboard scheme choice is skipped; CUSTOM leaves the current
         // bindings untouched in ResetGame.
-        if(ConfigIO.gamepadMode.Value) /// automatically select gamepad configuration style
+        if(Config.gamepadMode.Value) /// automatically select gamepad configuration style
         {
             selectedControls = ControlScheme.CUSTOM;
 
@@ -911,26 +910,26 @@ public static class menu_script
         switch (selectedControls)
         {
             case ControlScheme.BUTCHER:
-                ConfigIO.playerWalkLeft.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.A });
-                ConfigIO.playerWalkRight.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.D });
-                ConfigIO.playerJump.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.W });
-                ConfigIO.playerJumpOff.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.S });
-                ConfigIO.playerNextWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.E });
-                ConfigIO.playerPrevWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Q });
-                ConfigIO.playerFire.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse0 });
-                ConfigIO.playerMelee.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse1 });
-                ConfigIO.playerInteract.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Space });
+                Config.playerWalkLeft.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.A });
+                Config.playerWalkRight.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.D });
+                Config.playerJump.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.W });
+                Config.playerJumpOff.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.S });
+                Config.playerNextWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.E });
+                Config.playerPrevWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Q });
+                Config.playerFire.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse0 });
+                Config.playerMelee.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse1 });
+                Config.playerInteract.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Space });
                 break;
             case ControlScheme.OTHER_GAMES:
-                ConfigIO.playerWalkLeft.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.A });
-                ConfigIO.playerWalkRight.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.D });
-                ConfigIO.playerJump.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Space });
-                ConfigIO.playerJumpOff.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.S });
-                ConfigIO.playerNextWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.E });
-                ConfigIO.playerPrevWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Q });
-                ConfigIO.playerFire.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse0 });
-                ConfigIO.playerMelee.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse1 });
-                ConfigIO.playerInteract.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.F });
+                Config.playerWalkLeft.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.A });
+                Config.playerWalkRight.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.D });
+                Config.playerJump.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Space });
+                Config.playerJumpOff.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.S });
+                Config.playerNextWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.E });
+                Config.playerPrevWeapon.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Q });
+                Config.playerFire.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse0 });
+                Config.playerMelee.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.Mouse1 });
+                Config.playerInteract.Value = new GameKeyGroup(new GameKeyCode[] { GameKeyCode.F });
                 break;
         }
 
