@@ -58,14 +58,14 @@ public class gate1_script
             parallax2.Rotation += 0.1f;
         };
 
-        bool newGame = false;
+        bool fromHideout = false;
         PlatformerActor player = null;
         // Any hideout other than space or empty means returning to the hub; "mother" is set by the
         // demo3 ending.
         if (SaveGame.saveData.currentHideout.Length > 0 && SaveGame.saveData.currentHideout != "space")
         {
             //preparing the player for hideouts
-            newGame = true;
+            fromHideout = true;
             if(SaveGame.saveData.currentHideout != "mother")
             {
                 // A returning player appears at the teleport of a completed hideout, otherwise at
@@ -133,7 +133,7 @@ public class gate1_script
         Trigger tutorial_trigger = level.objects.Find<Trigger>("tutorial_trigger");
 
         // The interact hint is shown only on a fresh start, not when returning from a hideout.
-        if(!newGame)
+        if(!fromHideout)
         {
             Events.OnEvent(tutorial_trigger, "change_state",
                 (sender, data) =>
